@@ -1,0 +1,89 @@
+using System;
+using System.Threading.Tasks;
+
+namespace TaltaTra.Logic.Service
+{
+    class ApiCallerQueueManager
+    {
+        private const int RetryWatingTimeInitial = 500;
+        private const int RetryWaitingTimeMax = 5000;
+        private const int SleepDelayWaitIdle = 1000;
+        private const int SleepDelayWaitAction = 200;
+        private ApiCaller apiCaller;
+        private WeakReference<IApiCallerDone> parentView;
+        private volatile bool running;
+        private volatile int retryWatingTimeCurrent = RetryWatingTimeInitial;
+        private volatile int retryCount;
+
+        internal int RetryCount
+        {
+            get {return retryCount;}
+        }
+
+        internal ApiCallerQueueManager(IApiCallerDone parentView)
+        {
+            this.parentView = new WeakReference<IApiCallerDone>(parentView);
+        }
+
+        internal void Stop()
+        {
+            // remove ref to the caller
+            parentView = null;
+
+            running = false;
+        }
+
+        internal Task EnqueueCaller(CallerWaiting call)
+        {
+            return Task.Run(() =>
+                {
+                    IApiCallerDone caller = null;
+                    parentView.TryGetTarget(out caller);
+                    apiCaller = new ApiCaller(caller, call);
+                    if (call.Download)
+                    {
+                        apiCaller.Download();
+                    }
+                    else
+                    {
+                        apiCaller.Upload();
+                    }
+                }
+            );
+        }
+
+        internal void Pause()
+        {
+        }
+
+        internal void Resume()
+        {
+            if (!running)
+                running = true;
+        }
+
+        internal void LastCallSuccess()
+        {
+            retryWatingTimeCurrent = RetryWatingTimeInitial;
+            retryCount = 0;
+        }
+
+        internal void RetryReset()
+        {
+            retryWatingTimeCurrent = RetryWatingTimeInitial;
+            retryCount = 0;
+        }
+
+        internal void Retry(CallerWaiting call)
+        {
+            Task.Run(async () =>
+                {
+                    await Task.Delay(retryWatingTimeCurrent);
+                    retryWatingTimeCurrent = Math.Min(2 * retryWatingTimeCurrent, RetryWaitingTimeMax);
+                    retryCount++;
+                    EnqueueCaller(call);
+                }
+            );
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TaltaTra.Ui.Extension
+{
+    /// <summary>
+    /// Check request.
+    /// </summary>
+    internal delegate bool CheckRequest(string url);
+}

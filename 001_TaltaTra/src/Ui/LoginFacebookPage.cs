@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace TaltaTra.Ui
+{
+	/// <summary>
+	/// Page with an empty body.
+	/// </summary>
+	internal class LoginFacebookPage : ContentPage 
+	{	
+		public LoginFacebookPage ()
+		{
+		}
+	}
+}

@@ -1,0 +1,44 @@
+using System;
+using Xamarin.Facebook.Share.Widget;
+using TaltaTra.Ui.Control;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xamarin.Facebook.Share.Model;
+using Android.Net;
+using Android.App;
+using TaltaTra.Droid;
+using Android.Views;
+
+namespace TaltaTra.Droid.Control
+{
+    public class ShareFacebookButtonRenderer : ViewRenderer<ShareFacebookButton, ShareButton>
+    {
+        ShareButton sb = null;
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ShareFacebookButton> e)
+        {
+            base.OnElementChanged(e);
+
+            sb = new ShareButton(Context);
+            // Content is built on each click, so current Title, Description and Link are used.
+            sb.Click += delegate (object sender, EventArgs args) {
+                var builder = new ShareLinkContent.Builder ();
+					builder.SetContentTitle (Element.Title);
+					builder.SetContentDescription (Element.Description);
+					builder.SetContentUrl (Android.Net.Uri.Parse (Element.Link));
+					var content = builder.Build ();
+						
+					// The share dialog needs an activity, taken from the main activity instance.
+					var parent = MainActivity.Instance;
+					var shareDialog = new ShareDialog (parent);
+
+					// Nothing happens when no share mode is available, for example without the app
+					// or a usable web fallback.
+					if (shareDialog.CanShow (content, ShareDialog.Mode.Automatic)) {
+						shareDialog.Show (content, ShareDialog.Mode.Automatic);
+					}
+            };
+            SetNativeControl(sb);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using TaltaTra.Platform;
+using Android.Gms.Analytics;
+using TaltaTra.Logic.Platform;
+
+namespace TaltaTra.Droid.Hook
+{
+    /// <summary>
+    /// Both page callbacks do nothing on this platform.
+    /// </summary>
+    public class PageHook : IPageHook
+    {
+        public void OnAppearing(bool isModal)
+        {
+        }
+
+        public void OnDisappearing()
+        {
+        }
+    }
+}
