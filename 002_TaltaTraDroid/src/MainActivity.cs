@@ -20,13 +20,10 @@ using BoltsSdk;
 using Android.Runtime;
 
 using TaltaTra.Logic;
-using TaltaTra.Model;
 using TaltaTra.Droid.Helper;
 using TaltaTra.Droid.Hook;
 using Xamarin.Facebook;
 using OsmSharp.UI;
-using TaltaTra.Ui.Controls.ViewPager;
-using TaltaTra.Ui.Controls.MyCalendarView;
 
 namespace TaltaTra.Droid
 {

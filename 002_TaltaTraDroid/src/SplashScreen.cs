@@ -6,8 +6,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Widget;
-using TaltaTra.Common.Configuration;
-using TaltaTra.Common.Extensions;
 using TaltaTra.Droid.Helper;
 using TaltaTra.Platform;
 using Xamarin.Forms;

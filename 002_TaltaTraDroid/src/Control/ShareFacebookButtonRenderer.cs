@@ -9,6 +9,7 @@ using Android.App;
 using TaltaTra.Droid;
 using Android.Views;
 
+[assembly: ExportRenderer(typeof(ShareFacebookButton), typeof(TaltaTra.Droid.Control.ShareFacebookButtonRenderer))]
 namespace TaltaTra.Droid.Control
 {
     public class ShareFacebookButtonRenderer : ViewRenderer<ShareFacebookButton, ShareButton>

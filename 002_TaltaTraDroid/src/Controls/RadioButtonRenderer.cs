@@ -6,13 +6,14 @@ using TaltaTra.Droid.Controls;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(CustomRadioButton), typeof(TaltaTra.Droid.Controls.RadioButtonRenderer))]
 namespace TaltaTra.Droid.Controls
 {
 	/// <summary>
 	/// Keeps a native radio button and its Forms element in two-way sync for Text, Checked and
 	/// TextSize.
 	/// </summary>
-	public class RadioButtonRenderer : ViewRenderer<CustomRadioButton, RadioButton>
+	public class RadioButtonRenderer : ViewRenderer<CustomRadioButton, Android.Widget.RadioButton>
 	{
 		protected override void OnElementChanged(ElementChangedEventArgs<CustomRadioButton> e)
 		{
@@ -31,7 +32,7 @@ namespace TaltaTra.Droid.Controls
 			if (Control == null)
 			{
 				// Create the Android NativeControl and register Control inside Xamarin.Forms
-				var radioButton = new RadioButton(Context);
+				var radioButton = new Android.Widget.RadioButton(Context);
 
 				// Subscribed only when the control is created, so a reused control keeps a single
 				// handler.

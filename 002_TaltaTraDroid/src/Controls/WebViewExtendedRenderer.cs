@@ -12,6 +12,7 @@ using TaltaTra.Helpers;
 using System.ComponentModel;
 using Android.Runtime;
 
+[assembly: ExportRenderer(typeof(WebViewExtended), typeof(TaltaTra.Droid.Controls.WebViewExtendedRenderer))]
 namespace TaltaTra.Droid.Controls{
 
 	/// <summary>

@@ -14,6 +14,7 @@ using Xamarin.Forms.Platform.Android;
 
 using CarouselPageExtended = TaltaTra.Ui.Extension.CarouselPageExtended;
 
+[assembly: ExportRenderer(typeof(CarouselPageExtended), typeof(TaltaTra.Droid.Extension.CarouselPageExtendedRenderer))]
 namespace TaltaTra.Droid.Extension
 {
     /// <summary>

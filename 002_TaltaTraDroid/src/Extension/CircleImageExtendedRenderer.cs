@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(CircleImageExtended), typeof(CircleImageExtendedRenderer))]
 namespace TaltaTra.Droid.Extension
 {
     /// <summary>

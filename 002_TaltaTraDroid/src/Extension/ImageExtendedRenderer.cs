@@ -6,6 +6,7 @@ using System.ComponentModel;
 using Xamarin.Forms.Platform.Android;
 using ImageExtended = TaltaTra.Ui.Extension.ImageExtended;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ImageExtended), typeof(TaltaTra.Droid.Extension.ImageExtendedRenderer))]
 namespace TaltaTra.Droid.Extension
 {
     public partial class ImageExtendedRenderer : ViewRenderer<Xamarin.Forms.Image, Android.Widget.ImageView>
@@ -173,6 +174,25 @@ namespace TaltaTra.Droid.Extension
                 }
                 Url = @params[0];
                 return DownloadRemoteImage(Url);
+            }
+
+            /// <summary>
+            /// Returns null when the download or the decoding fails.
+            /// </summary>
+            private static Android.Graphics.Bitmap DownloadRemoteImage(string url)
+            {
+                try
+                {
+                    using (var client = new System.Net.WebClient())
+                    {
+                        var bytes = client.DownloadData(url);
+                        return Android.Graphics.BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length, decodingOptions);
+                    }
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
             }
 
             protected override void OnPostExecute(Android.Graphics.Bitmap bitmap)

@@ -16,6 +16,7 @@ using TaltaTra.Droid.Helper;
 using Size = Android.Util.Size;
 using TaltaTra.Common;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MapExtended), typeof(TaltaTra.Droid.Extension.MapExtendedRenderer))]
 namespace TaltaTra.Droid.Extension
 {
     /// <summary>

@@ -7,6 +7,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: ExportRenderer(typeof(PickerExtended), typeof(PickerExtendedRenderer))]
 namespace TaltaTra.Droid.Extension
 {
     /// <summary>

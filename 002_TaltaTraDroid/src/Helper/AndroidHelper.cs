@@ -14,7 +14,6 @@ using Android.Graphics;
 using TaltaTra.Logic.Platform;
 using TaltaTra.Platform;
 using TaltaTra.Ui.Helper;
-using TaltaTra.Platform.Ui;
 using TaltaTra.Common.Helper;
 using Xamarin.Forms.Platform.Android;
 
@@ -26,7 +25,7 @@ namespace TaltaTra.Droid.Helper
         /// Scales down proportionally to maxWidth, keeping the aspect ratio; narrower bitmaps come
         /// back unchanged. Example: 2000x1000 with max 500 gives scale 0.25, so 500x250.
         /// </summary>
-        internal static Bitmap ResizedBitmap(Bitmap bm, float maxWidth)
+        internal static Bitmap ResizedBitmap(this Bitmap bm, float maxWidth)
         {
             int width = bm.Width;
             int height = bm.Height;

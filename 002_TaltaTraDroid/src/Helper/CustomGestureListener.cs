@@ -15,7 +15,6 @@ using Android.Graphics;
 using TaltaTra.Logic.Platform;
 using TaltaTra.Platform;
 using TaltaTra.Ui.Helper;
-using TaltaTra.Platform.Ui;
 using TaltaTra.Common.Helper;
 using Xamarin.Forms.Platform.Android;
 

@@ -10,10 +10,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 
-using TaltaTra.Common.Configuration;
 using TaltaTra.Droid.Helper;
-using TaltaTra.Logic.Helpers;
-using TaltaTra.Logic.Logic;
 using Xamarin.Forms;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -28,6 +25,7 @@ using TaltaTra.Logic.Platform;
 using TaltaTra.Platform;
 using TaltaTra.Ui.Helper;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TaltaTra.Droid.Helper.NotificationHook))]
 namespace TaltaTra.Droid.Helper
 {
     public class NotificationHook : INotificationHook

@@ -9,10 +9,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 
-using TaltaTra.Common.Configuration;
 using TaltaTra.Droid.Helper;
-using TaltaTra.Logic.Helpers;
-using TaltaTra.Logic.Logic;
 using Xamarin.Forms;
 using System.Net.Http;
 using System.Net.Http.Headers;

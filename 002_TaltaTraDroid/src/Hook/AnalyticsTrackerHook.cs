@@ -8,6 +8,7 @@ using TaltaTra.Platform;
 using Android.Gms.Analytics;
 using TaltaTra.Logic.Platform;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TaltaTra.Droid.Hook.AnalyticsTrackerHook))]
 namespace TaltaTra.Droid.Hook
 {
     /// <summary>

@@ -6,6 +6,7 @@ using Android.Views;
 using Android.Widget;
 using TaltaTra.Platform;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TaltaTra.Droid.Hook.DeviceHook))]
 namespace TaltaTra.Droid.Hook
 {
     /// <summary>

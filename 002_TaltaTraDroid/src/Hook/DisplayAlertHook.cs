@@ -8,14 +8,13 @@ using Android.Widget;
 using TaltaTra.Platform;
 
 using Android.Gms.Analytics;
-using TaltaTra.Common.Extensions;
 using TaltaTra.Droid.Helper;
-using TaltaTra.Logic.Helpers;
 using TaltaTra.Ui.Helper;
 using TaltaTra.Common.Helper;
 using TaltaTra.Logic.Platform;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TaltaTra.Droid.Hook.DisplayAlertHook))]
 namespace TaltaTra.Droid.Hook
 {
     /// <summary>

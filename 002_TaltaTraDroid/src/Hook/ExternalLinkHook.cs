@@ -9,6 +9,7 @@ using TaltaTra.Logic.Platform;
 using TaltaTra.Common.Helper;
 using TaltaTra.Platform;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TaltaTra.Droid.Hook.ExternalLinkHook))]
 namespace TaltaTra.Droid.Hook
 {
     /// <summary>

@@ -10,6 +10,7 @@ using Java.Util;
 using TaltaTra.Platform;
 using System.Globalization;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TaltaTra.Droid.Hook.LocalizerHook))]
 namespace TaltaTra.Droid.Hook
 {
     public class LocalizerHook : ILocalizerHook

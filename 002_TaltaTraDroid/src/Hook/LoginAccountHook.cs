@@ -10,6 +10,7 @@ using Xamarin.Auth;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TaltaTra.Droid.Hook.LoginAccountHook))]
 namespace TaltaTra.Droid.Hook
 {
     /// <summary>

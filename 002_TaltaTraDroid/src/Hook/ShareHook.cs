@@ -12,6 +12,7 @@ using TaltaTra.Platform;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TaltaTra.Droid.Hook.ShareHook))]
 namespace TaltaTra.Droid.Hook
 {
     public class ShareHook : IShareHook

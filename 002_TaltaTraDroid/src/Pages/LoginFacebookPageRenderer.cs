@@ -13,14 +13,12 @@ using Xamarin.Forms;
 using TaltaTra.Droid.Pages;
 
 using Android.Gms.Analytics;
-using TaltaTra.Ui.Pages;
-using TaltaTra.Ui.Extensions;
 using TaltaTra.Logic.Platform;
-using TaltaTra.Logic.Helpers;
 using TaltaTra.Common.Helper;
 using ModernHttpClient;
 using TaltaTra.Droid.Hook;
 
+[assembly: ExportRenderer(typeof(TaltaTra.Ui.LoginFacebookPage), typeof(LoginFacebookPageRenderer))]
 namespace TaltaTra.Droid.Pages
 {
     public class LoginFacebookPageRenderer : PageRenderer
