@@ -315,6 +315,11 @@ namespace TaltaTra
             RegisterNotificationToTelreVio();
         }
 
+        /// <summary>
+        /// Address of the phone-app registration service.
+        /// </summary>
+        internal static string PhoneAppDomain = "http://phoneapp.example";
+
         private static void RegisterNotificationToTelreVio()
         {
             // The app id sent to the backend; the request also sends an empty options value and a
@@ -322,7 +327,7 @@ namespace TaltaTra
             const string idPhoneApp = "60";
             var language = LogicHelper.LanguageValueForApiCall(Settings.CurrentLanguage);
             var options = string.Empty;
-            string url = "http://phoneapp.example/WebServices/PhoneAppService.asmx/RegisterV2?iddevice=" + Settings.DeviceId
+            string url = PhoneAppDomain + "/WebServices/PhoneAppService.asmx/RegisterV2?iddevice=" + Settings.DeviceId
                              + "&ipaddress=127.0.0.1"
                              + "&name=" + Settings.NotificationDeviceName
                              + "&devicetoken=" + Settings.NotificationRegistrationId

@@ -14,6 +14,21 @@ namespace TaltaTra.Common
         /// <summary>
         /// Facebook.
         /// </summary>
-        Facebook = 1
+        Facebook = 1,
+
+        /// <summary>
+        /// E-mail and password (same as Normal).
+        /// </summary>
+        Mail = Normal,
+
+        /// <summary>
+        /// No external authentication (same as Normal).
+        /// </summary>
+        None = Normal,
+
+        /// <summary>
+        /// User and password (same as Normal).
+        /// </summary>
+        UserAndPassword = Normal
     }
 }

@@ -27,7 +27,7 @@ namespace TaltaTra.Logic
         /// </summary>
         internal const string HashPrivateKey = "YOUR_HASH_PRIVATE_KEY";
 
-        private const string Domain = "https://service.example"; 
+        internal static string Domain = "https://service.example"; 
 
         /// <summary>
         /// Token used to identify this application to facebook

@@ -37,7 +37,7 @@ namespace TaltaTra.Logic
                 container.Email = Settings.AuthenticationEmailNow;
                 if (Settings.AuthenticationKindNow == AuthenticationKind.Facebook)
                 {
-                    container.ExternalAuthorizationKind = AuthenticationKind.Facebook;
+                    container.ExternalAuthorizationKind = (int)AuthenticationKind.Facebook;
                     container.ExternalAuthorizationKey = Settings.AuthenticationKeyNow;
 
                     // The service will check if the password is correct meaning the external authentication has been checked before
@@ -45,7 +45,7 @@ namespace TaltaTra.Logic
                 }
                 else
                 {
-                    container.ExternalAuthorizationKind = AuthenticationKind.Mail;
+                    container.ExternalAuthorizationKind = (int)AuthenticationKind.Mail;
                     container.Password = Settings.AuthenticationPasswordNow;
                 }
                 return container;

@@ -53,23 +53,30 @@ namespace TaltaTra.Platform
             return iosBaseName + ".png";
         }
 
+        /// <summary>
+        /// The actions of the alert shown last, run by the hook's one AlertResult handler.
+        /// </summary>
+        private static Action alertAcceptAction, alertCancelAction;
+
         internal static async Task DisplayAlert(Page page, string title, string message, string accept, string cancel,
                                                 Action acceptAction, Action cancelAction)
         {
             if (Device.OS == TargetPlatform.Android)
             {
                 var alert = DependencyService.Get<IDisplayAlertHook>();
+                alertAcceptAction = acceptAction;
+                alertCancelAction = cancelAction;
                 if (!alert.AreEventsSet)
                 {
                     alert.AlertResult += (sender, e) =>
                         {
                             if (e.Value)
                             {
-                                acceptAction();
+                                alertAcceptAction();
                             }
                             else
                             {
-                                cancelAction();
+                                alertCancelAction();
                             }
                         };
                     alert.AreEventsSet = true;

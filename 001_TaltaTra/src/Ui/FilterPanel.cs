@@ -1009,21 +1009,19 @@ namespace TaltaTra.Ui
             // "RetrieveLocation", so the two must stay identical. The start field is checked first
             // and wins when both fields hold the same position.
             var encoded = Settings.DecodeMapPositionWithRadius(this.startLocationFilter.Text);
-            if (encoded.Count >= 2)
+            if (encoded.Count >= 3)
             { 
                 // A field that was edited after the request no longer matches, so a late answer is
                 // dropped instead of overwriting the new value.
                 if (string.Format(CultureInfo.InvariantCulture, "{0},{1}", encoded[0], encoded[1]) == locationResult.RequestedPosition)
                 {
-                    // Reads encoded[2], the radius, although the guard above only ensures two
-                    // items.
                     this.startLocationFilter.Text = Settings.EncodeMapPositionWithRadiusAndCity(locationResult.City, encoded[0], encoded[1], encoded[2]);
                     return;
                 }
             }
 
             encoded = Settings.DecodeMapPositionWithRadius(this.endLocationFilter.Text);
-            if (encoded.Count >= 2)
+            if (encoded.Count >= 3)
             {
                 if (string.Format(CultureInfo.InvariantCulture, "{0},{1}", encoded[0], encoded[1]) == locationResult.RequestedPosition)
                 {

@@ -38,7 +38,7 @@ namespace TaltaTra.Ui
 			this.AnalyticsTrackPageName = "LoginPage";
 			this.BackgroundColor = UiConstants.DefaultBackgroundColor;
 
-			this.pageBase = new PageBase(this, userProfileNeeded: true);
+			this.pageBase = new PageBase(this, true);
 			StackLayout framePanel = new Default.StackLayoutDefault()
 			{
 				VerticalOptions = LayoutOptions.FillAndExpand,
@@ -121,7 +121,7 @@ namespace TaltaTra.Ui
 			framePanel.Children.Add(new Label{ HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.StartAndExpand });
 			ScrollView scrollViewContainer = new ScrollView();
 			scrollViewContainer.Content = framePanel;
-			this.Content = this.pageBase.PreparePanel(scrollViewContainer, addSidePanel: false);
+			this.Content = this.pageBase.PreparePanel(scrollViewContainer, false);
 
 			this.DisplayToolbars();
 		}
@@ -175,7 +175,7 @@ namespace TaltaTra.Ui
 				accountContainer.ExternalAuthorizationKey = Settings.AuthenticationKeyNow;
 				accountContainer.Email = Settings.AuthenticationEmailNow;
 				accountContainer.Password = TaltaTra.Common.CommonHelper.MD5Hash(accountContainer.Email + accountContainer.ExternalAuthorizationKey
-					+ "API_SALT_PLACEHOLDER");
+					+ LogicConstants.HashPrivateKey);
 			}
 			else
 			{

@@ -46,11 +46,11 @@ namespace TaltaTra.Ui
 
 		    // MultiPage
 		    BindingContext = NavigationState.MenuSelection;
-		    SetBinding(ItemsSourceProperty, "DetailItems");		
+		    this.SetBinding(ItemsSourceProperty, "DetailItems");		
 			// Two-way binding, so swiping between tabs also updates the shared selection that
 			// other pages read.
-			SetBinding(SelectedItemProperty, "CurrentDetailEntrySelected", BindingMode.TwoWay);
-		    SetBinding(TitleProperty, "BarTitle");
+			this.SetBinding(SelectedItemProperty, "CurrentDetailEntrySelected", BindingMode.TwoWay);
+		    this.SetBinding(TitleProperty, "BarTitle");
 		    
 		    // Function to define the template for all sub-pages
 			ItemTemplate = new DataTemplate(() => {

@@ -53,7 +53,7 @@ namespace TaltaTra.Ui {
       
       this.BackgroundColor = UiConstants.DefaultBackgroundColor;
 
-      this.pageBase = new PageBase(this, summarySearch: true);
+      this.pageBase = new PageBase(this, true);
 
       Grid contentGrid = new GridDefault { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
       contentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });

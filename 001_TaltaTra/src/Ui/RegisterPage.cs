@@ -103,7 +103,7 @@ namespace TaltaTra.Ui
 					accountContainer.ExternalAuthorizationKind = (int)AuthenticationKind.Facebook;
 					accountContainer.ExternalAuthorizationKey = Settings.AuthenticationKeyNow;
 					accountContainer.Email = emailLabel.Label.Text;
-					accountContainer.Password = CommonHelper.MD5Hash (accountContainer.Email + accountContainer.ExternalAuthorizationKey + "PASSWORD_SALT_PLACEHOLDER");
+					accountContainer.Password = CommonHelper.MD5Hash (accountContainer.Email + accountContainer.ExternalAuthorizationKey + LogicConstants.HashPrivateKey);
 				} else {
 					accountContainer.ExternalAuthorizationKind = (int)AuthenticationKind.None;
 					accountContainer.Email = emailEditor.Text;

@@ -39,9 +39,8 @@ namespace TaltaTra.Ui
 
             var template = new DataTemplate(() => new FlightBookingCell());
 
-            // Rows use FlightCell.CellHeight while the template builds FlightBookingCell, so both
-            // must agree on height.
-            listView = new ListViewRecycleDefault {ItemTemplate = template, BackgroundColor = UiConstants.DefaultListItemBackgroundColor, RowHeight = FlightCell.CellHeight, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, SeparatorColor = UiConstants.DefaultListItemSeparatorColor, SeparatorVisibility = SeparatorVisibility.None};
+            // Rows use FlightBookingCell.CellHeight, the height of the cell the template builds.
+            listView = new ListViewRecycleDefault {ItemTemplate = template, BackgroundColor = UiConstants.DefaultListItemBackgroundColor, RowHeight = FlightBookingCell.CellHeight, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, SeparatorColor = UiConstants.DefaultListItemSeparatorColor, SeparatorVisibility = SeparatorVisibility.None};
             listView.ItemTapped += ListViewItemTapped;
             listView.IsPullToRefreshEnabled = true;
             // Pull-to-refresh is ended in DisplayFlightBookings, which only runs after a result

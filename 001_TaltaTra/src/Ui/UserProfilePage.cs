@@ -218,7 +218,7 @@ namespace TaltaTra.Ui
 			{
 				account.ExternalAuthorizationKind = 1;
 				account.ExternalAuthorizationKey = Settings.AuthenticationKeyNow;
-				account.Password = CommonHelper.MD5Hash(account.Email + account.ExternalAuthorizationKey + "<password-salt>");
+				account.Password = CommonHelper.MD5Hash(account.Email + account.ExternalAuthorizationKey + LogicConstants.HashPrivateKey);
 			}
 			else
 			{

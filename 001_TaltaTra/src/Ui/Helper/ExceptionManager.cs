@@ -28,7 +28,7 @@ namespace TaltaTra.Ui.Helper
         /// <summary>
         ///     The retry codes
         /// </summary>
-        private static List<HttpStatusCode> retryCodes;
+        private static List<HttpStatusCode> retryCodes = new List<HttpStatusCode> { HttpStatusCode.RequestTimeout, HttpStatusCode.BadGateway, HttpStatusCode.ServiceUnavailable, HttpStatusCode.GatewayTimeout };
 
         /// <summary>
         ///     Manages the call result.

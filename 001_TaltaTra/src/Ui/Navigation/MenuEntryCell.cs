@@ -49,7 +49,7 @@ namespace TaltaTra.Ui.Navigation
             stackLayoutDefault.Children.Add((View)label);
             stackLayoutDefault.Children.Add((View)image);
             menuEntryCell2.viewLayout = stackLayoutDefault;
-            ((Cell)this).View = (View)viewLayout;
+            this.View = (View)viewLayout;
         }
 
         /// <summary>

@@ -53,6 +53,11 @@ namespace TaltaTra.Ui.Navigation
         /// <summary>
         /// The user flights filter.
         /// </summary>
-        UserFlightsFilter = 9
+        UserFlightsFilter = 9,
+
+        /// <summary>
+        /// Undefined.
+        /// </summary>
+        Undefined = -1
     }
 }
