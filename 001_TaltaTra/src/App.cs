@@ -6,7 +6,6 @@ using TaltaTra.Platform;
 using TaltaTra.Ui.Navigation;
 using TaltaTra.Helpers;
 using System.Threading.Tasks;
-using TaltaTra.Common.DataService;
 using TaltaTra.Ui.Helper;
 using Newtonsoft.Json;
 using TaltaTra.Common.Container;
@@ -16,7 +15,6 @@ using System.Net;
 using TaltaTra.Logic;
 using TaltaTra.Resources;
 using TaltaTra.Ui;
-using TaltaTra.Ui.Constant;
 using TaltaTra.Ui.Extension;
 
 namespace TaltaTra

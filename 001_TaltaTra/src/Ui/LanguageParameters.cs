@@ -6,10 +6,8 @@ using TaltaTra.Ui.Extension;
 using TaltaTra.Ui.Default;
 using TaltaTra.Platform;
 using TaltaTra.Common.Helper;
-using TaltaTra.Services;
 using TaltaTra.Helpers;
 using TaltaTra.Ui.Control;
-using TaltaTra.ServiceEntities;
 using TaltaTra.Ui.Helper;
 
 namespace TaltaTra.Ui

@@ -1,4 +1,3 @@
-using TaltaTra.Ui.Common;
 using TaltaTra.Ui.Extension;
 using TaltaTra.Ui.Helper;
 using TaltaTra.Ui.Navigation;

@@ -14,7 +14,6 @@ using TaltaTra.Ui.Extension;
 using TaltaTra.Ui.Helper;
 using TaltaTra.Ui.Navigation;
 using Xamarin.Forms;
-using Constants = TaltaTra.Ui.Helper.Constants;
 
 namespace TaltaTra.Ui
 {

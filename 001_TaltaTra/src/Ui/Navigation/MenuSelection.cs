@@ -8,7 +8,6 @@ using TaltaTra.Logic;
 using TaltaTra.Platform;
 using TaltaTra.Ui.Extension;
 using TaltaTra.Ui.Helper;
-using TaltaTra.Ui.Pages;
 using Xamarin.Forms;
 
 namespace TaltaTra.Ui.Navigation

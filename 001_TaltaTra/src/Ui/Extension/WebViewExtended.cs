@@ -1,0 +1,68 @@
+using System;
+using Xamarin.Forms;
+
+namespace TaltaTra.Ui.Extension
+{
+    /// <summary>
+    /// Web view whose loading is done by the Android WebViewExtendedRenderer. The request
+    /// properties are delegates the renderer adds its handlers to; the two On methods are how the
+    /// renderer reports back, and each does nothing when its property is unset.
+    /// </summary>
+    internal class WebViewExtended : WebView
+    {
+        /// <summary>
+        /// These are properties, not events, so assigning with = replaces any handler set before.
+        /// </summary>
+        internal EventHandler<string> LoadFromContentRequested { get; set; }
+        internal EventHandler<string> LoadContentRequested { get; set; }
+        internal EventHandler<bool> RefreshRequested { get; set; }
+        internal EventHandler<bool> CleanUpRequested { get; set; }
+        internal EventHandler<EventArgs> LoadFinishedRequested { get; set; }
+        internal EventHandler<System.Uri> NavigatingRequested { get; set; }
+
+        /// <summary>
+        /// Asked by the renderer for every link the user follows: true means the link is handled
+        /// here and the view does not load it. Unset, the view loads every link.
+        /// </summary>
+        internal CheckRequest CheckRequestFeedback { get; set; }
+
+        /// <summary>
+        /// Height of the loaded page in native pixels, written by the renderer whenever it changes.
+        /// </summary>
+        internal int ContentHeight { get; set; }
+
+        private System.Uri uri;
+        /// <summary>
+        /// When set, the renderer loads this address instead of Source.
+        /// </summary>
+        public System.Uri Uri
+        {
+            get { return uri; }
+            set { uri = value; OnPropertyChanged("Uri"); }
+        }
+
+        /// <summary>
+        /// The renderer calls this with null args when a page finishes and when its height changes.
+        /// The sender becomes this view.
+        /// </summary>
+        internal void OnLoadFinished(object sender, EventArgs e)
+        {
+            if (LoadFinishedRequested != null)
+            {
+                LoadFinishedRequested(this, e);
+            }
+        }
+
+        /// <summary>
+        /// The renderer calls this for a link that CheckRequestFeedback did not handle, before the
+        /// view loads it.
+        /// </summary>
+        internal void OnNavigating(System.Uri uri)
+        {
+            if (NavigatingRequested != null)
+            {
+                NavigatingRequested(this, uri);
+            }
+        }
+    }
+}
