@@ -147,6 +147,15 @@ namespace TaltaTra.Phone
             return Run(() => renderers == null ? string.Empty : TaltaTra.Phone.Screen.Print(renderers, alerts.Alerts.Where(a => a.IsOpen).ToList(), menu));
         }
 
+        /// <summary>
+        /// The user taps what shows the text: a toolbar item, button, tappable label or picture, list row
+        /// or menu entry.
+        /// </summary>
+        public static void Tap(string text)
+        {
+            Run(() => Finger.Tap(renderers, text));
+        }
+
         /// <summary>Exceptions that escaped to the main thread (an Android app would have crashed).</summary>
         public static IReadOnlyList<Exception> Errors
         {

@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using TaltaTra.Logic;
+using TaltaTra.Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TaltaTra.Tests
+{
+    using Alert = TaltaTra.Phone.Alert;
+    using Phone = TaltaTra.Phone.Phone;
+
+    /// <summary>
+    /// Each test starts the app on the phone's stand-in against its own in-process web service stand-in.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        protected readonly ServiceStub Server;
+
+        protected AppTest()
+        {
+            Phone.Reset();
+            Server = ServiceStub.Start();
+            LogicConstants.Domain = Server.Url;
+            App.PhoneAppDomain = Server.Url;
+        }
+
+        /// <summary>Starts the app as LoadApplication does and waits for the open flights on the map.</summary>
+        protected void Start()
+        {
+            Phone.Load(() => new App());
+            Assert.True(Phone.WaitFor(() => Phone.Maps.Any(m => m.IsDisplayed && m.Markers.Count > 0)), Phone.Screen());
+        }
+
+        /// <summary>Waits until the screen shows every text.</summary>
+        protected static string Shows(params string[] texts)
+        {
+            Assert.True(Phone.WaitFor(() => texts.All(Phone.Screen(true).Contains)), string.Join(", ", texts) + " not in:\n" + Phone.Screen(true));
+            return Phone.Screen(true);
+        }
+
+        /// <summary>Waits for the newest alert, checks its message and answers it.</summary>
+        protected static Alert Alerted(string message, bool accept = true)
+        {
+            Assert.True(Phone.WaitFor(() => Phone.Alerts.Any(a => a.IsOpen)), "no alert:\n" + Phone.Screen());
+            var alert = Phone.Alerts.Last(a => a.IsOpen);
+            Assert.Contains(message, alert.Message);
+            Phone.AnswerAlert(accept);
+            return alert;
+        }
+
+        /// <summary>Taps a menu entry.</summary>
+        protected static void Menu(string entry)
+        {
+            Phone.Tap(entry);
+        }
+
+        public void Dispose()
+        {
+            Phone.Reset();
+            Server.Stop();
+        }
+    }
+}
