@@ -18,6 +18,15 @@ namespace TaltaTra.Tests
     {
         protected readonly ServiceStub Server;
 
+        /// <summary>The settings of the app under test live in a folder of their own, not the user's.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void KeepSettingsApart()
+        {
+            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "TaltaTra.Tests");
+            System.IO.Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+        }
+
         protected AppTest()
         {
             Phone.Reset();
