@@ -1,5 +1,6 @@
 // Stands in for the user's finger on the touch screen: taps a visible button, tappable label or picture,
-// list row, toolbar item or menu entry by its text, as the Android renderers pass a touch on.
+// list row, toolbar item or menu entry by its text, as the Android renderers pass a touch on,
+// or finds the control (entry, picker, switch, stepper) the user then types in or sets.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,18 +24,7 @@ namespace TaltaTra.Phone
                 ((IMenuItemController)item).Activate();
                 return;
             }
-            var masterDetail = pages.OfType<MasterDetailPage>().FirstOrDefault();
-            var top = pages.LastOrDefault(p => p is ContentPage && (masterDetail == null || p != masterDetail.Master)) as ContentPage;
-            var roots = new List<Element>();
-            if (top != null)
-            {
-                roots.Add(top.Content);
-            }
-            if (masterDetail != null)
-            {
-                roots.Add(((ContentPage)masterDetail.Master).Content);
-            }
-            foreach (var root in roots)
+            foreach (var root in Roots(pages))
             {
                 var tap = Find(root, text);
                 if (tap != null)
@@ -44,6 +34,72 @@ namespace TaltaTra.Phone
                 }
             }
             throw new InvalidOperationException("Nothing to tap shows \"" + text + "\"");
+        }
+
+        /// <summary>
+        /// The first visible control of the kind on the top page, then in the menu drawer, that shows the
+        /// text (an entry's or picker's placeholder or title, a button's or label's text), or any when null.
+        /// </summary>
+        internal static T Find<T>(Renderers renderers, string text) where T : VisualElement
+        {
+            var pages = new List<Page>();
+            Renderers.Visible(renderers.Root, pages);
+            var found = Roots(pages).SelectMany(Views).OfType<T>().FirstOrDefault(v => text == null
+                || (v as Entry)?.Placeholder == text || (v as Picker)?.Title == text || (v as Button)?.Text == text || (v as Label)?.Text == text);
+            if (found == null)
+            {
+                throw new InvalidOperationException("No " + typeof(T).Name + " shows \"" + text + "\"");
+            }
+            return found;
+        }
+
+        private static IEnumerable<Element> Roots(List<Page> pages)
+        {
+            var masterDetail = pages.OfType<MasterDetailPage>().FirstOrDefault();
+            var top = pages.LastOrDefault(p => p is ContentPage && (masterDetail == null || p != masterDetail.Master)) as ContentPage;
+            if (top != null)
+            {
+                yield return top.Content;
+            }
+            if (masterDetail != null)
+            {
+                yield return ((ContentPage)masterDetail.Master).Content;
+            }
+        }
+
+        private static IEnumerable<Element> Views(Element element)
+        {
+            var visual = element as VisualElement;
+            if (element == null || (visual != null && !visual.IsVisible))
+            {
+                return Enumerable.Empty<Element>();
+            }
+            return new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Views));
+        }
+
+        /// <summary>
+        /// A view is out of sight, so out of reach, when a painted view laid over it later in the same
+        /// layout (e.g. a panel sharing a grid cell) covers its centre.
+        /// </summary>
+        private static bool Covered(VisualElement view)
+        {
+            Rectangle bounds, over;
+            if (!Screen.Bounds(view, out bounds))
+            {
+                return false;
+            }
+            for (Element e = view; e.Parent is Layout; e = e.Parent)
+            {
+                var siblings = ((IElementController)e.Parent).LogicalChildren.ToList();
+                foreach (var later in siblings.Skip(siblings.IndexOf(e) + 1).OfType<VisualElement>())
+                {
+                    if (later.IsVisible && later.BackgroundColor.A > 0 && Screen.Bounds(later, out over) && over.Contains(bounds.Center))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
 
         private static Action Find(Element element, string text)
@@ -56,11 +112,12 @@ namespace TaltaTra.Phone
             var button = element as Button;
             if (button != null)
             {
-                return button.Text == text && button.IsEnabled ? (Action)button.SendClicked : null;
+                return button.Text == text && button.IsEnabled && !Covered(button) ? (Action)button.SendClicked : null;
             }
             var label = element as Label;
             var image = element as Image;
-            if ((label != null && label.Text == text) || (image != null && image.Source is FileImageSource && ((FileImageSource)image.Source).File == text))
+            if (((label != null && label.Text == text) || (image != null && image.Source is FileImageSource && ((FileImageSource)image.Source).File == text))
+                && !Covered((View)element))
             {
                 for (var view = (View)element; view != null; view = view.Parent as View)
                 {

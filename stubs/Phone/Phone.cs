@@ -149,11 +149,26 @@ namespace TaltaTra.Phone
 
         /// <summary>
         /// The user taps what shows the text: a toolbar item, button, tappable label or picture, list row
-        /// or menu entry.
+        /// or menu entry. The screen is drawn first (the renderers catch up with the pages), as the user
+        /// can only touch a page once it is shown and has appeared.
         /// </summary>
         public static void Tap(string text)
         {
-            Run(() => Finger.Tap(renderers, text));
+            Run(() =>
+            {
+                renderers.Sync();
+                Finger.Tap(renderers, text);
+            });
+        }
+
+        /// <summary>
+        /// The control the user's finger goes to: the first visible one of the kind on the screen that shows
+        /// the text (an entry's or picker's placeholder or title, a button's or label's text), or the first
+        /// of the kind when null. Use it inside Run, e.g. Run(() => Find&lt;Entry&gt;("Email").Text = "...").
+        /// </summary>
+        public static T Find<T>(string text = null) where T : VisualElement
+        {
+            return Finger.Find<T>(renderers, text);
         }
 
         /// <summary>Exceptions that escaped to the main thread (an Android app would have crashed).</summary>

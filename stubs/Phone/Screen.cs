@@ -278,7 +278,7 @@ namespace TaltaTra.Phone
         /// <summary>
         /// Bounds on the screen, once laid out (a view in a list cell never is).
         /// </summary>
-        private static bool Bounds(VisualElement visual, out Rectangle bounds)
+        internal static bool Bounds(VisualElement visual, out Rectangle bounds)
         {
             bounds = new Rectangle(0, 0, visual.Width, visual.Height);
             if (visual.Width < 0 || visual.Height < 0)

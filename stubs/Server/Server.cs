@@ -383,6 +383,10 @@ namespace TaltaTra.Server
 
         private JObject RegisterUser(Account sent)
         {
+            if (sent.ExternalAuthorizationKind == FacebookKind && sent.Password != Md5(sent.Email + sent.ExternalAuthorizationKey + HashPrivateKey))
+            {
+                return Fail(ErrorCode.WrongCredentials, "The Facebook sign-in could not be verified.");
+            }
             if (this.FindAccount(sent.Email) != null)
             {
                 return Fail(ErrorCode.EmailAlreadyRegistered, "This e-mail address is already registered.");

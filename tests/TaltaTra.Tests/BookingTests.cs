@@ -1,0 +1,77 @@
+using System.Net.Http;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TaltaTra.Tests
+{
+    using Phone = TaltaTra.Phone.Phone;
+
+    /// <summary>Jobs J7, J15 and J16: book seats on a flight, list my bookings, view one.</summary>
+    public class BookingTests : AppTest
+    {
+        [Fact]
+        public void BookSeatsOpensMyFlights()
+        {
+            LogInAndOpenBookingPanel();
+            Phone.Run(() =>
+            {
+                Phone.Find<Switch>().IsToggled = true;
+                Phone.Find<Stepper>().Value = 2;
+            });
+            Phone.Tap("Book flight");
+            Alerted("Your booking has been recorded.");
+            Shows("== My flights", "CHF 390.00 / seat | 14.03.2027 10:00 | Confirmed");
+            var booking = Assert.Single(Server.Bookings);
+            Assert.Equal(("demo@example.com", 1, 2), (booking.Email, booking.FlightId, booking.NumberOfSeats));
+            Assert.Contains("\"AvailableSeats\":2", new HttpClient().GetStringAsync(Server.Url + "/api/V1/en/Flight/FlightDetail?flightId=1").Result);
+        }
+
+        [Fact]
+        public void BookingRefusedWithoutTermsOrWithIncompleteProfile()
+        {
+            LogInAndOpenBookingPanel();
+            Phone.Tap("Book flight");
+            Alerted("Please accept the terms and conditions to book this flight.");
+            Server.Accounts[0].Phone = null;
+            Phone.Run(() => Phone.Find<Switch>().IsToggled = true);
+            Phone.Tap("Book flight");
+            Alerted("Please complete your profile to book flights.");
+            Shows("<First name> Laura", "<Street> Rue du Lac 12", "[SAVE]");
+            Assert.Single(Server.Requests, r => r.PathAndQuery.EndsWith("/Booking/BookFlight"));
+            Assert.Empty(Server.Bookings);
+        }
+
+        [Fact]
+        public void MyFlightsListsBookingsAndOpensOne()
+        {
+            LogInAndOpenBookingPanel();
+            Phone.Run(() => Phone.Find<Switch>().IsToggled = true);
+            Phone.Tap("Book flight");
+            Alerted("Your booking has been recorded.");
+            Menu("Map of flights");
+            Menu("My flights");
+            Shows("== My flights", "Confirmed");
+            Phone.Tap("Confirmed");
+            Shows("Booked seats", "1 seat(s)", "Airbus H125", "14.03.2027 09:30 Heliport reception desk, Sion airport", "Marc Favre");
+        }
+
+        /// <summary>Logs in as the demo user, opens the first flight from the list and its booking panel.</summary>
+        private void LogInAndOpenBookingPanel()
+        {
+            Start();
+            Menu("Login");
+            Phone.Run(() =>
+            {
+                Phone.Find<Entry>("Email").Text = "demo@example.com";
+                Phone.Find<Entry>("Password").Text = "demo1234";
+            });
+            Phone.Tap("Log in");
+            Alerted("You are now logged in.");
+            Phone.Tap("List");
+            Shows("CHF 390.00 / seat");
+            Phone.Tap("CHF 390.00 / seat");
+            Shows("Airbus H125");
+            Phone.Tap("Book flight");
+        }
+    }
+}
