@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TaltaTra.Ui.Control;
 using Xamarin.Forms;
 
 namespace TaltaTra.Phone
@@ -12,9 +13,10 @@ namespace TaltaTra.Phone
     {
         /// <summary>
         /// Taps the first visible element showing the text: toolbar items first, then the top page's
-        /// views, then the menu drawer. A list row is found by any text it shows.
+        /// views, then the menu drawer. A list row is found by any text it shows. A tap gesture fires
+        /// only on its number of taps (a double tap is taps 2).
         /// </summary>
-        internal static void Tap(Renderers renderers, string text)
+        internal static void Tap(Renderers renderers, string text, int taps = 1)
         {
             var pages = new List<Page>();
             Renderers.Visible(renderers.Root, pages);
@@ -26,7 +28,7 @@ namespace TaltaTra.Phone
             }
             foreach (var root in Roots(pages))
             {
-                var tap = Find(root, text);
+                var tap = Find(root, text, taps);
                 if (tap != null)
                 {
                     tap();
@@ -102,7 +104,7 @@ namespace TaltaTra.Phone
             return false;
         }
 
-        private static Action Find(Element element, string text)
+        private static Action Find(Element element, string text, int taps)
         {
             var visual = element as VisualElement;
             if (element == null || (visual != null && !visual.IsVisible))
@@ -121,7 +123,7 @@ namespace TaltaTra.Phone
             {
                 for (var view = (View)element; view != null; view = view.Parent as View)
                 {
-                    var gesture = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                    var gesture = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(g => g.NumberOfTapsRequired == taps);
                     if (gesture != null)
                     {
                         var tapped = view;
@@ -129,6 +131,22 @@ namespace TaltaTra.Phone
                     }
                 }
                 return null;
+            }
+            var radio = element as CustomRadioButton;
+            if (radio != null)
+            {
+                // The native radio button checks itself; a tap on the checked one changes nothing.
+                if (radio.Text != text || Covered(radio))
+                {
+                    return null;
+                }
+                return () =>
+                {
+                    if (!radio.Checked)
+                    {
+                        radio.Checked = true;
+                    }
+                };
             }
             var list = element as ListView;
             if (list != null)
@@ -150,7 +168,7 @@ namespace TaltaTra.Phone
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
-                var tap = Find(child, text);
+                var tap = Find(child, text, taps);
                 if (tap != null)
                 {
                     return tap;

@@ -150,14 +150,14 @@ namespace TaltaTra.Phone
         /// <summary>
         /// The user taps what shows the text: a toolbar item, button, tappable label or picture, list row
         /// or menu entry. The screen is drawn first (the renderers catch up with the pages), as the user
-        /// can only touch a page once it is shown and has appeared.
+        /// can only touch a page once it is shown and has appeared. Taps 2 is a double tap.
         /// </summary>
-        public static void Tap(string text)
+        public static void Tap(string text, int taps = 1)
         {
             Run(() =>
             {
                 renderers.Sync();
-                Finger.Tap(renderers, text);
+                Finger.Tap(renderers, text, taps);
             });
         }
 

@@ -65,6 +65,12 @@ namespace TaltaTra.Server
             InvalidPosition = 7,
         }
 
+        /// <summary>
+        /// What stands in front of the service when set, e.g. a captive portal (200 with its login page) or a
+        /// gateway (503): every request is answered with its status and page instead of the service's answer.
+        /// </summary>
+        public (int Status, string Page)? Front { get; set; }
+
         /// <summary>Base address without trailing slash, e.g. http://127.0.0.1:5123.</summary>
         public string Url { get; private set; }
 
@@ -130,7 +136,8 @@ namespace TaltaTra.Server
                 this.requests.Add(received);
                 try
                 {
-                    (status, type, text) = this.Route(request, body, received);
+                    var front = this.Front;
+                    (status, type, text) = front != null ? (front.Value.Status, "text/html; charset=utf-8", front.Value.Page) : this.Route(request, body, received);
                 }
                 catch (Exception ex)
                 {

@@ -59,13 +59,6 @@ namespace TaltaTra.Ui.Helper
                 throw new ArgumentNullException("feedback");
             }
 
-            // Processing continues after this, so feedback can still receive more callbacks below
-            // for the same call.
-            if (apiCaller == null)
-            {
-                feedback.CallInvalidResult(call, result);
-            }
-
             // A raised exception takes precedence over any result. It is logged before the retry
             // or alert handling.
             if (raisedException != null)
