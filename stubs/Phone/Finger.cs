@@ -14,9 +14,10 @@ namespace TaltaTra.Phone
         /// <summary>
         /// Taps the first visible element showing the text: toolbar items first, then the top page's
         /// views, then the menu drawer. A list row is found by any text it shows. A tap gesture fires
-        /// only on its number of taps (a double tap is taps 2).
+        /// only on its number of taps (a double tap is taps 2). Skip passes over that many other views
+        /// showing the same text (the second of two info icons is skip 1).
         /// </summary>
-        internal static void Tap(Renderers renderers, string text, int taps = 1)
+        internal static void Tap(Renderers renderers, string text, int taps = 1, int skip = 0)
         {
             var pages = new List<Page>();
             Renderers.Visible(renderers.Root, pages);
@@ -28,7 +29,7 @@ namespace TaltaTra.Phone
             }
             foreach (var root in Roots(pages))
             {
-                var tap = Find(root, text, taps);
+                var tap = Find(root, text, taps, ref skip);
                 if (tap != null)
                 {
                     tap();
@@ -40,14 +41,17 @@ namespace TaltaTra.Phone
 
         /// <summary>
         /// The first visible control of the kind on the top page, then in the menu drawer, that shows the
-        /// text (an entry's or picker's placeholder or title, a button's or label's text), or any when null.
+        /// text (an entry's or picker's placeholder or title, a button's or label's text), or any when null;
+        /// else the first one after a label showing the text (a field named by the label in front of it).
         /// </summary>
         internal static T Find<T>(Renderers renderers, string text) where T : VisualElement
         {
             var pages = new List<Page>();
             Renderers.Visible(renderers.Root, pages);
-            var found = Roots(pages).SelectMany(Views).OfType<T>().FirstOrDefault(v => text == null
-                || (v as Entry)?.Placeholder == text || (v as Picker)?.Title == text || (v as Button)?.Text == text || (v as Label)?.Text == text);
+            var views = Roots(pages).SelectMany(Views).ToList();
+            var found = views.OfType<T>().FirstOrDefault(v => text == null
+                || (v as Entry)?.Placeholder == text || (v as Picker)?.Title == text || (v as Button)?.Text == text || (v as Label)?.Text == text)
+                ?? views.SkipWhile(v => (v as Label)?.Text != text).OfType<T>().FirstOrDefault();
             if (found == null)
             {
                 throw new InvalidOperationException("No " + typeof(T).Name + " shows \"" + text + "\"");
@@ -104,7 +108,7 @@ namespace TaltaTra.Phone
             return false;
         }
 
-        private static Action Find(Element element, string text, int taps)
+        private static Action Find(Element element, string text, int taps, ref int skip)
         {
             var visual = element as VisualElement;
             if (element == null || (visual != null && !visual.IsVisible))
@@ -114,7 +118,7 @@ namespace TaltaTra.Phone
             var button = element as Button;
             if (button != null)
             {
-                return button.Text == text && button.IsEnabled && !Covered(button) ? (Action)button.SendClicked : null;
+                return button.Text == text && button.IsEnabled && !Covered(button) ? Skip(button.SendClicked, ref skip) : null;
             }
             var label = element as Label;
             var image = element as Image;
@@ -127,7 +131,7 @@ namespace TaltaTra.Phone
                     if (gesture != null)
                     {
                         var tapped = view;
-                        return () => gesture.SendTapped(tapped);
+                        return Skip(() => gesture.SendTapped(tapped), ref skip);
                     }
                 }
                 return null;
@@ -140,13 +144,13 @@ namespace TaltaTra.Phone
                 {
                     return null;
                 }
-                return () =>
+                return Skip(() =>
                 {
                     if (!radio.Checked)
                     {
                         radio.Checked = true;
                     }
-                };
+                }, ref skip);
             }
             var list = element as ListView;
             if (list != null)
@@ -156,11 +160,12 @@ namespace TaltaTra.Phone
                 {
                     var viewCell = cell as ViewCell;
                     var shown = viewCell != null ? Texts(viewCell.View) : new[] { ((TextCell)cell).Text };
-                    if (shown.Contains(text))
+                    var row = index;
+                    var tappedCell = cell;
+                    var tap = shown.Contains(text) ? Skip(() => list.NotifyRowTapped(row, tappedCell), ref skip) : null;
+                    if (tap != null)
                     {
-                        var row = index;
-                        var tappedCell = cell;
-                        return () => list.NotifyRowTapped(row, tappedCell);
+                        return tap;
                     }
                     index++;
                 }
@@ -168,13 +173,34 @@ namespace TaltaTra.Phone
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
-                var tap = Find(child, text, taps);
+                var tap = Find(child, text, taps, ref skip);
                 if (tap != null)
                 {
                     return tap;
                 }
             }
             return null;
+        }
+
+        private static Action Skip(Action tap, ref int skip)
+        {
+            return skip-- > 0 ? null : tap;
+        }
+
+        /// <summary>
+        /// Pulls the top page's list down, as the Android list renderer's SwipeRefreshLayout passes it on:
+        /// the list shows its spinner and runs its refresh command.
+        /// </summary>
+        internal static void Pull(Renderers renderers)
+        {
+            var pages = new List<Page>();
+            Renderers.Visible(renderers.Root, pages);
+            var list = Roots(pages).Take(1).SelectMany(Views).OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled);
+            if (list == null)
+            {
+                throw new InvalidOperationException("No list to pull on the screen.");
+            }
+            ((IListViewController)list).SendRefreshing();
         }
 
         private static IEnumerable<string> Texts(Element element)

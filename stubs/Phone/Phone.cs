@@ -150,21 +150,29 @@ namespace TaltaTra.Phone
         /// <summary>
         /// The user taps what shows the text: a toolbar item, button, tappable label or picture, list row
         /// or menu entry. The screen is drawn first (the renderers catch up with the pages), as the user
-        /// can only touch a page once it is shown and has appeared. Taps 2 is a double tap.
+        /// can only touch a page once it is shown and has appeared. Taps 2 is a double tap. Skip passes
+        /// over that many others showing the same text (the second of two info icons is skip 1).
         /// </summary>
-        public static void Tap(string text, int taps = 1)
+        public static void Tap(string text, int taps = 1, int skip = 0)
         {
             Run(() =>
             {
                 renderers.Sync();
-                Finger.Tap(renderers, text, taps);
+                Finger.Tap(renderers, text, taps, skip);
             });
+        }
+
+        /// <summary>The user pulls the list on the screen down to refresh it.</summary>
+        public static void PullToRefresh()
+        {
+            Run(() => Finger.Pull(renderers));
         }
 
         /// <summary>
         /// The control the user's finger goes to: the first visible one of the kind on the screen that shows
         /// the text (an entry's or picker's placeholder or title, a button's or label's text), or the first
-        /// of the kind when null. Use it inside Run, e.g. Run(() => Find&lt;Entry&gt;("Email").Text = "...").
+        /// of the kind when null, else the first after a label showing it (a field named by the label in
+        /// front of it, as the filters' pickers). Use it inside Run, e.g. Run(() => Find&lt;Entry&gt;("Email").Text = "...").
         /// </summary>
         public static T Find<T>(string text = null) where T : VisualElement
         {
