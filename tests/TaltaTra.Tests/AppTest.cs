@@ -67,6 +67,9 @@ namespace TaltaTra.Tests
 
         public void Dispose()
         {
+            // Lets the calls still on their way end in this test, not in the next one.
+            var seen = -1;
+            Phone.WaitFor(() => seen == (seen = Server.Requests.Count) && Phone.Run(() => true));
             Phone.Reset();
             Server.Stop();
         }
