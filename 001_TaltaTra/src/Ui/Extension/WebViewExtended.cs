@@ -6,7 +6,7 @@ namespace TaltaTra.Ui.Extension
     /// <summary>
     /// Web view whose loading is done by the Android WebViewExtendedRenderer. The request
     /// properties are delegates the renderer adds its handlers to; the two On methods are how the
-    /// renderer reports back, and each does nothing when its property is unset.
+    /// renderer reports back.
     /// </summary>
     internal class WebViewExtended : WebView
     {
@@ -17,8 +17,6 @@ namespace TaltaTra.Ui.Extension
         internal EventHandler<string> LoadContentRequested { get; set; }
         internal EventHandler<bool> RefreshRequested { get; set; }
         internal EventHandler<bool> CleanUpRequested { get; set; }
-        internal EventHandler<EventArgs> LoadFinishedRequested { get; set; }
-        internal EventHandler<System.Uri> NavigatingRequested { get; set; }
 
         /// <summary>
         /// Asked by the renderer for every link the user follows: true means the link is handled
@@ -43,14 +41,9 @@ namespace TaltaTra.Ui.Extension
 
         /// <summary>
         /// The renderer calls this with null args when a page finishes and when its height changes.
-        /// The sender becomes this view.
         /// </summary>
         internal void OnLoadFinished(object sender, EventArgs e)
         {
-            if (LoadFinishedRequested != null)
-            {
-                LoadFinishedRequested(this, e);
-            }
         }
 
         /// <summary>
@@ -59,10 +52,6 @@ namespace TaltaTra.Ui.Extension
         /// </summary>
         internal void OnNavigating(System.Uri uri)
         {
-            if (NavigatingRequested != null)
-            {
-                NavigatingRequested(this, uri);
-            }
         }
     }
 }
