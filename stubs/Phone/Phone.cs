@@ -214,11 +214,6 @@ namespace TaltaTra.Phone
             get { lock (services.OpenedUris) return services.OpenedUris.ToList(); }
         }
 
-        public static bool QuitRequested
-        {
-            get { return services.QuitRequested; }
-        }
-
         /// <summary>The device culture the localizer reports; set it before Load.</summary>
         public static CultureInfo Culture
         {

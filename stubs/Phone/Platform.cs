@@ -146,8 +146,6 @@ namespace TaltaTra.Phone
 
         internal List<Uri> OpenedUris { get; } = new List<Uri>();
 
-        internal bool QuitRequested { get; private set; }
-
         public bool IsInvokeRequired
         {
             get { return !Dispatcher.IsCurrent; }
@@ -278,7 +276,6 @@ namespace TaltaTra.Phone
 
         public void QuitApplication()
         {
-            QuitRequested = true;
         }
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
