@@ -69,7 +69,7 @@ namespace TaltaTra.Tests
         {
             // Lets the calls still on their way end in this test, not in the next one.
             var seen = -1;
-            Phone.WaitFor(() => seen == (seen = Server.Requests.Count) && Phone.Run(() => true));
+            Phone.WaitFor(() => seen == (seen = Server.Requests.Count));
             Phone.Reset();
             Server.Stop();
         }
