@@ -22,7 +22,7 @@ namespace TaltaTra.Helpers
         private static readonly object Sync = new object();
 
         private static readonly string FilePath = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TaltaTra", "settings.json");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "TaltaTra", "settings.json");
 
         // "[City: ]latitude, longitude (radius km)", as written by the Encode* methods.
         private static readonly Regex MapPositionPattern = new Regex(
