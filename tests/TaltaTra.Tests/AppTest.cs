@@ -22,9 +22,7 @@ namespace TaltaTra.Tests
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void KeepSettingsApart()
         {
-            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "TaltaTra.Tests", Environment.ProcessId.ToString());
-            System.IO.Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "TaltaTra.Tests", Environment.ProcessId.ToString()));
         }
 
         protected AppTest()
