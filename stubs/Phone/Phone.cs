@@ -162,6 +162,12 @@ namespace TaltaTra.Phone
             });
         }
 
+        /// <summary>The user presses the phone's back button.</summary>
+        public static void Back()
+        {
+            Run(() => renderers.App.MainPage.SendBackButtonPressed());
+        }
+
         /// <summary>The user pulls the list on the screen down to refresh it.</summary>
         public static void PullToRefresh()
         {

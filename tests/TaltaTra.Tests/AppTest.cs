@@ -28,6 +28,7 @@ namespace TaltaTra.Tests
         protected AppTest()
         {
             Phone.Reset();
+            Phone.Culture = new System.Globalization.CultureInfo("en-US");
             Server = ServiceStub.Start();
             LogicConstants.Domain = Server.Url;
             App.PhoneAppDomain = Server.Url;
@@ -68,8 +69,11 @@ namespace TaltaTra.Tests
             // Lets the calls still on their way end in this test, not in the next one.
             var seen = -1;
             Phone.WaitFor(() => seen == (seen = Server.Requests.Count));
+            var errors = Phone.Errors;
             Phone.Reset();
             Server.Stop();
+            // An exception that escaped to the main thread would have closed the app on the phone.
+            Assert.Empty(errors);
         }
     }
 }

@@ -53,6 +53,10 @@ namespace TaltaTra.Tests
             Shows("== My flights", "Confirmed");
             Phone.Tap("Confirmed");
             Shows("Booked seats", "1 seat(s)", "Airbus H125", "14.03.2027 09:30 Heliport reception desk, Sion airport", "Marc Favre");
+            Phone.Back();
+            Shows("== My flights");
+            Menu("Map of flights");
+            Shows("== Map of flights");
         }
 
         /// <summary>Logs in as the demo user, opens the first flight from the list and its booking panel.</summary>

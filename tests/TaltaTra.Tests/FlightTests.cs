@@ -36,6 +36,9 @@ namespace TaltaTra.Tests
             Shows("- EUR 1200.00 / seat | 03.07.2027 17:00 | 6 seat(s) | Frankfurt (Germany) | Zurich (Switzerland)");
             Phone.Tap("Beaune (France)");
             Shows("F-GVBB", "Cameron Z-105");
+            Phone.Back();
+            Phone.Tap("Annecy (France)");
+            Shows("F-GKRA");
         }
 
         [Fact]

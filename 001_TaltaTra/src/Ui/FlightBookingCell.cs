@@ -219,27 +219,25 @@ namespace TaltaTra.Ui
                     page.Disappearing += (sender, e) =>
                     {
 
-                        if (image != null)
+                        if (image != null && image.Image != null)
                         {
                             // The binding is removed before Source is cleared. Otherwise, a later
                             // binding-context change could put an image back.
                             image.Image.RemoveBinding(FFImageLoading.Forms.CachedImage.SourceProperty);
                             image.Image.Source = null;
                             // Nulling the Image property cuts the wrapper's hold on the image
-                            // view. Both Disappearing handlers touch Image without a null check,
-                            // so if Disappearing fires again, Image.RemoveBinding is called on
-                            // null.
+                            // view.
                             image.Image = null;
                         }
 
-						if (takeOffimageView != null)
+						if (takeOffimageView != null && takeOffimageView.Image != null)
 						{
 							takeOffimageView.Image.RemoveBinding(Image.SourceProperty);
 							takeOffimageView.Image.Source = null;
 							takeOffimageView.Image = null;
 						}
 
-						if (landingImageView != null)
+						if (landingImageView != null && landingImageView.Image != null)
 						{
 							landingImageView.Image.RemoveBinding(Image.SourceProperty);
 							landingImageView.Image.Source = null;

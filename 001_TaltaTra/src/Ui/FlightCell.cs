@@ -218,7 +218,7 @@ namespace TaltaTra.Ui
                     page.Disappearing += (sender, e) =>
                     {
 
-                        if (image != null)
+                        if (image != null && image.Image != null)
                         {
                             // The binding goes first so that Source stays null and no image is
                             // reloaded.
@@ -227,22 +227,21 @@ namespace TaltaTra.Ui
                             image.Image = null;
                         }
 
-						if (takeOffimageView != null)
+						if (takeOffimageView != null && takeOffimageView.Image != null)
 						{
 							takeOffimageView.Image.RemoveBinding(Image.SourceProperty);
 							takeOffimageView.Image.Source = null;
 							takeOffimageView.Image = null;
 						}
 
-						if (landingImageView != null)
+						if (landingImageView != null && landingImageView.Image != null)
 						{
 							landingImageView.Image.RemoveBinding(Image.SourceProperty);
 							landingImageView.Image.Source = null;
 							landingImageView.Image = null;
 						}
 
-                        // After this the cell has no data and no view. Every later Disappearing
-                        // dereferences the nulled Image properties.
+                        // After this the cell has no data and no view.
                         BindingContext = null;
                         View = null;
 
