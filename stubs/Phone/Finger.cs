@@ -158,8 +158,7 @@ namespace TaltaTra.Phone
                 var index = 0;
                 foreach (Cell cell in list.TemplatedItems)
                 {
-                    var viewCell = cell as ViewCell;
-                    var shown = viewCell != null ? Texts(viewCell.View) : new[] { ((TextCell)cell).Text };
+                    var shown = Texts(((ViewCell)cell).View);
                     var row = index;
                     var tappedCell = cell;
                     var tap = shown.Contains(text) ? Skip(() => list.NotifyRowTapped(row, tappedCell), ref skip) : null;

@@ -1,6 +1,6 @@
 // Stands in for the Android head's hooks (002_TaltaTraDroid/src/Hook/*, Helper/NotificationHook.cs): the
 // device, the culture, native alerts, sharing, analytics, app links, push registration and messages
-// (GCM) and the Facebook account store (Xamarin.Auth). Each records what the app asked of it.
+// (GCM) and the Facebook sign-in (Xamarin.Auth). Most record what the app asked of them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -176,14 +176,8 @@ namespace TaltaTra.Phone
 
     internal sealed class AnalyticsTrackerHook : IAnalyticsTrackerHook
     {
-        internal readonly List<string> Views = new List<string>();
-
         public void TrackViewDisplay(string screenName)
         {
-            lock (Views)
-            {
-                Views.Add(screenName);
-            }
         }
     }
 
@@ -255,11 +249,6 @@ namespace TaltaTra.Phone
 
     internal sealed class LoginAccountHook : ILoginAccountHook
     {
-        /// <summary>
-        /// The account store: the account saved by the last sign-in, null when none.
-        /// </summary>
-        private SignInAccount saved;
-
         public event EventHandler<AccountEventArgs> SuccessRegistered;
 
         public event EventHandler<AccountEventArgs> CancelRegistered;
@@ -277,31 +266,21 @@ namespace TaltaTra.Phone
 
         public LoginAccountContainer CurrentSavedAccount()
         {
-            var account = saved;
-            return account == null ? null : new LoginAccountContainer { Token = account.Token };
+            throw new NotSupportedException();
         }
 
-        /// <summary>
-        /// The profile request of the saved account, answered on a worker thread; with no saved
-        /// account the request fails and nothing is raised.
-        /// </summary>
         public void RetrieveLoginAccount(string token)
         {
-            var account = saved;
-            if (account != null)
-            {
-                Task.Run(() => SuccessAccountLoaded?.Invoke(this, new AccountEventArgs { RawResult = account.ProfileJson() }));
-            }
+            throw new NotSupportedException();
         }
 
         public void Logout()
         {
-            saved = null;
         }
 
         /// <summary>
         /// The sign-in the LoginFacebookPage renderer starts: a cancel comes back on the main thread,
-        /// a success saves the account and comes back, after the profile request, on a worker thread.
+        /// a success comes back, after the profile request, on a worker thread.
         /// </summary>
         internal void SignIn()
         {
@@ -311,7 +290,6 @@ namespace TaltaTra.Phone
                 CancelRegistered?.Invoke(this, new AccountEventArgs());
                 return;
             }
-            saved = account;
             Task.Run(() => SuccessRegistered?.Invoke(this, new AccountEventArgs { Token = account.Token, RawResult = account.ProfileJson() }));
         }
     }

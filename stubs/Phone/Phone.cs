@@ -31,7 +31,6 @@ namespace TaltaTra.Phone
         private static Renderers renderers;
         private static DisplayAlertHook alerts;
         private static ShareHook shares;
-        private static AnalyticsTrackerHook analytics;
         private static ExternalLinkHook links;
         private static NotificationHook push;
         private static LoginAccountHook login;
@@ -65,7 +64,7 @@ namespace TaltaTra.Phone
             DependencyService.RegisterSingleton<ILocalizerHook>(localizer = new LocalizerHook());
             DependencyService.RegisterSingleton<IDisplayAlertHook>(alerts = new DisplayAlertHook());
             DependencyService.RegisterSingleton<IShareHook>(shares = new ShareHook());
-            DependencyService.RegisterSingleton<IAnalyticsTrackerHook>(analytics = new AnalyticsTrackerHook());
+            DependencyService.RegisterSingleton<IAnalyticsTrackerHook>(new AnalyticsTrackerHook());
             DependencyService.RegisterSingleton<IExternalLinkHook>(links = new ExternalLinkHook());
             DependencyService.RegisterSingleton<INotificationHook>(push = new NotificationHook());
             DependencyService.RegisterSingleton<ILoginAccountHook>(login = new LoginAccountHook());
@@ -206,12 +205,6 @@ namespace TaltaTra.Phone
         public static IReadOnlyList<Share> Shares
         {
             get { lock (shares.Shares) return shares.Shares.ToList(); }
-        }
-
-        /// <summary>Screen names sent to analytics.</summary>
-        public static IReadOnlyList<string> TrackedViews
-        {
-            get { lock (analytics.Views) return analytics.Views.ToList(); }
         }
 
         /// <summary>URIs handed to the system (Device.OpenUri).</summary>

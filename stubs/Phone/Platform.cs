@@ -1,11 +1,10 @@
 // Stands in for the Android Forms platform (Forms.Init and the activity's main looper): the platform
-// services of Xamarin.Forms (main thread, timers, animation ticker, user store, named sizes, URIs), the
+// services of Xamarin.Forms (main thread, animation ticker, user store, named sizes, URIs), the
 // system resources, and the device info.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -135,7 +134,6 @@ namespace TaltaTra.Phone
     internal sealed class PlatformServices : IPlatformServices
     {
         private static readonly IIsolatedStorageFile store = new UserStore();
-        private readonly HashSet<Timer> timers = new HashSet<Timer>();
 
         internal PlatformServices(Dispatcher dispatcher)
         {
@@ -216,13 +214,9 @@ namespace TaltaTra.Phone
             return Color.Default;
         }
 
-        public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
         {
-            using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) })
-            {
-                var bytes = await client.GetByteArrayAsync(uri, cancellationToken).ConfigureAwait(false);
-                return new MemoryStream(bytes);
-            }
+            throw new NotSupportedException();
         }
 
         public IIsolatedStorageFile GetUserStoreForApplication()
@@ -240,38 +234,7 @@ namespace TaltaTra.Phone
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
-            // As a Handler.PostDelayed on the main looper: each tick runs on the main thread and the
-            // next is scheduled only when the callback asks for it.
-            var dispatcher = Dispatcher;
-            Timer timer = null;
-            timer = new Timer(_ => dispatcher.Enqueue(() =>
-            {
-                bool again = false;
-                try
-                {
-                    again = callback();
-                }
-                finally
-                {
-                    if (again)
-                    {
-                        timer.Change(interval, Timeout.InfiniteTimeSpan);
-                    }
-                    else
-                    {
-                        lock (timers)
-                        {
-                            timers.Remove(timer);
-                        }
-                        timer.Dispose();
-                    }
-                }
-            }));
-            lock (timers)
-            {
-                timers.Add(timer);
-            }
-            timer.Change(interval, Timeout.InfiniteTimeSpan);
+            throw new NotSupportedException();
         }
 
         public void QuitApplication()
@@ -285,7 +248,7 @@ namespace TaltaTra.Phone
             var label = view as Label;
             if (label != null)
             {
-                var text = label.Text ?? (label.FormattedText != null ? label.FormattedText.ToString() : string.Empty);
+                var text = label.Text ?? string.Empty;
                 width = text.Length * 8;
                 double lines = 1;
                 if (width > widthConstraint && widthConstraint > 0)
@@ -300,7 +263,7 @@ namespace TaltaTra.Phone
                 width = ((((Button)view).Text ?? string.Empty).Length * 8) + 32;
                 height = 48;
             }
-            else if (view is Entry || view is Editor || view is Picker || view is DatePicker || view is TimePicker || view is SearchBar)
+            else if (view is Entry || view is Picker || view is DatePicker || view is TimePicker || view is SearchBar)
             {
                 width = 200;
                 height = 48;
@@ -349,11 +312,10 @@ namespace TaltaTra.Phone
     }
 
     /// <summary>
-    /// The application's private store, in memory; every call completes at once.
+    /// The application's private store, in memory; every call completes at once. Only its folders are used.
     /// </summary>
     internal sealed class UserStore : IIsolatedStorageFile
     {
-        private readonly ConcurrentDictionary<string, byte[]> files = new ConcurrentDictionary<string, byte[]>();
         private readonly ConcurrentDictionary<string, bool> directories = new ConcurrentDictionary<string, bool>();
 
         public Task CreateDirectoryAsync(string path)
@@ -369,57 +331,22 @@ namespace TaltaTra.Phone
 
         public Task<bool> GetFileExistsAsync(string path)
         {
-            return Task.FromResult(files.ContainsKey(path));
+            throw new NotSupportedException();
         }
 
         public Task<DateTimeOffset> GetLastWriteTimeAsync(string path)
         {
-            return Task.FromResult(DateTimeOffset.Now);
+            throw new NotSupportedException();
         }
 
         public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
         {
-            return OpenFileAsync(path, mode, access, FileShare.None);
+            throw new NotSupportedException();
         }
 
         public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
         {
-            byte[] content;
-            if (mode == FileMode.Create || mode == FileMode.Truncate || !files.TryGetValue(path, out content))
-            {
-                content = new byte[0];
-            }
-            Stream stream = new StoredFile(this, path, content, access != FileAccess.Read);
-            if (mode == FileMode.Append)
-            {
-                stream.Seek(0, SeekOrigin.End);
-            }
-            return Task.FromResult(stream);
-        }
-
-        private sealed class StoredFile : MemoryStream
-        {
-            private readonly UserStore owner;
-            private readonly string path;
-            private readonly bool writes;
-
-            internal StoredFile(UserStore owner, string path, byte[] content, bool writes)
-            {
-                this.owner = owner;
-                this.path = path;
-                this.writes = writes;
-                Write(content, 0, content.Length);
-                Position = 0;
-            }
-
-            protected override void Dispose(bool disposing)
-            {
-                if (writes)
-                {
-                    owner.files[path] = ToArray();
-                }
-                base.Dispose(disposing);
-            }
+            throw new NotSupportedException();
         }
     }
 

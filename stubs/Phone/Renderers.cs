@@ -1,6 +1,6 @@
 // Stands in for the Android renderers the app depends on: what the Forms page, navigation, master-detail
 // and carousel renderers do to the page tree (platform flag, layout, Appearing/Disappearing), and the
-// duties of the head's own renderers, MapExtendedRenderer (markers, paths, state, taps),
+// duties of the head's own renderers, MapExtendedRenderer (markers, state, taps),
 // CarouselPageExtendedRenderer (page changes, swipes) and LoginFacebookPageRenderer (the sign-in).
 using System;
 using System.Collections.Generic;
@@ -21,7 +21,6 @@ namespace TaltaTra.Phone
         public string Tag { get; internal set; }
         public double Latitude { get; internal set; }
         public double Longitude { get; internal set; }
-        public string Picture { get; internal set; }
     }
 
     /// <summary>
@@ -30,8 +29,6 @@ namespace TaltaTra.Phone
     public sealed class MapView
     {
         private readonly List<Marker> markers = new List<Marker>();
-        private readonly List<string> paths = new List<string>();
-        private readonly List<string> circuits = new List<string>();
 
         internal MapView(MapExtended element)
         {
@@ -40,10 +37,6 @@ namespace TaltaTra.Phone
             CenterLongitude = 8.187096;
             Zoom = 6;
             element.AddMarkerRequested += AddMarker;
-            element.AddCircuitRequested += AddCircuit;
-            element.AddPathRequested += AddPath;
-            element.ZoomToMarkersRequested += ZoomToMarkers;
-            element.ClearPathsRequested += ClearPaths;
             element.RemoveMarkerRequested += RemoveMarker;
             element.MapStateCallback += MapState;
             element.MapStateRequested += MapStateInitialize;
@@ -54,18 +47,6 @@ namespace TaltaTra.Phone
         public IReadOnlyList<Marker> Markers
         {
             get { lock (markers) return markers.ToList(); }
-        }
-
-        /// <summary>Identifiers of the paths drawn.</summary>
-        public IReadOnlyList<string> Paths
-        {
-            get { lock (markers) return paths.ToList(); }
-        }
-
-        /// <summary>Identifiers of the circuits drawn.</summary>
-        public IReadOnlyList<string> Circuits
-        {
-            get { lock (markers) return circuits.ToList(); }
         }
 
         public double CenterLatitude { get; private set; }
@@ -94,25 +75,11 @@ namespace TaltaTra.Phone
         }
 
         /// <summary>
-        /// Taps the map off the markers, at the centre unless a position is given.
+        /// Taps the map off the markers.
         /// </summary>
-        public void TapMap(double? latitude = null, double? longitude = null)
+        public void TapMap()
         {
-            Phone.Run(() =>
-            {
-                var lat = latitude ?? CenterLatitude;
-                var lon = longitude ?? CenterLongitude;
-                Element.MapTouched(Element, null);
-                if (Element.AllowUserToDefineMarker)
-                {
-                    lock (markers)
-                    {
-                        markers.RemoveAll(m => m.Tag == MapExtended.UserMarkerIdentifier);
-                        markers.Add(new Marker { Tag = MapExtended.UserMarkerIdentifier, Latitude = lat, Longitude = lon, Picture = MapExtended.UserMarkerPicture });
-                    }
-                    Element.UserMarkerPosition = new Point(lat, lon);
-                }
-            });
+            Phone.Run(() => Element.MapTouched(Element, null));
         }
 
         /// <summary>
@@ -130,10 +97,6 @@ namespace TaltaTra.Phone
         internal void Unbind()
         {
             Element.AddMarkerRequested -= AddMarker;
-            Element.AddCircuitRequested -= AddCircuit;
-            Element.AddPathRequested -= AddPath;
-            Element.ZoomToMarkersRequested -= ZoomToMarkers;
-            Element.ClearPathsRequested -= ClearPaths;
             Element.RemoveMarkerRequested -= RemoveMarker;
             Element.MapStateCallback -= MapState;
             Element.MapStateRequested -= MapStateInitialize;
@@ -144,7 +107,7 @@ namespace TaltaTra.Phone
             var tag = e.IsTakeOff == null ? e.Identifier : (e.IsTakeOff == true ? "T-" : "L-") + e.Identifier;
             lock (markers)
             {
-                markers.Add(new Marker { Tag = tag, Latitude = e.Latitude, Longitude = e.Longitude, Picture = e.Picture });
+                markers.Add(new Marker { Tag = tag, Latitude = e.Latitude, Longitude = e.Longitude });
             }
         }
 
@@ -160,42 +123,6 @@ namespace TaltaTra.Phone
             }
         }
 
-        private void AddPath(object sender, PathEventArgs e)
-        {
-            lock (markers)
-            {
-                paths.Add(e.Identifier);
-            }
-        }
-
-        private void AddCircuit(object sender, CircuitEventArgs e)
-        {
-            lock (markers)
-            {
-                circuits.Add(e.Identifier);
-            }
-        }
-
-        private void ClearPaths(object sender, EventArgs e)
-        {
-            // The primitives layer holds the paths and the circuits alike.
-            lock (markers)
-            {
-                paths.Clear();
-                circuits.Clear();
-            }
-        }
-
-        private void ZoomToMarkers(object sender, EventArgs e)
-        {
-            var all = Markers;
-            if (all.Count > 0)
-            {
-                CenterLatitude = (all.Min(m => m.Latitude) + all.Max(m => m.Latitude)) / 2;
-                CenterLongitude = (all.Min(m => m.Longitude) + all.Max(m => m.Longitude)) / 2;
-            }
-        }
-
         private MapStateEventArgs MapState()
         {
             return new MapStateEventArgs(CenterLatitude, CenterLongitude, Zoom);
@@ -208,10 +135,6 @@ namespace TaltaTra.Phone
             if (e.ZoomLevel > 0)
             {
                 Zoom = e.ZoomLevel;
-            }
-            else
-            {
-                ZoomToMarkers(this, EventArgs.Empty);
             }
         }
     }

@@ -113,7 +113,7 @@ namespace TaltaTra.Phone
             var label = element as Label;
             if (label != null)
             {
-                Add(lines, label.Text ?? (label.FormattedText != null ? label.FormattedText.ToString() : null));
+                Add(lines, label.Text);
                 return;
             }
             var button = element as Button;
@@ -127,12 +127,6 @@ namespace TaltaTra.Phone
             {
                 var text = entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('*', entry.Text.Length) : entry.Text;
                 lines.Add(("<" + entry.Placeholder + "> " + text).TrimEnd());
-                return;
-            }
-            var editor = element as Editor;
-            if (editor != null)
-            {
-                lines.Add(("<" + editor.Placeholder + "> " + editor.Text).TrimEnd());
                 return;
             }
             var picker = element as Picker;
@@ -190,9 +184,8 @@ namespace TaltaTra.Phone
             var web = element as WebView;
             if (web != null)
             {
-                var url = web.Source as UrlWebViewSource;
                 var html = web.Source as HtmlWebViewSource;
-                Add(lines, url != null ? url.Url : html != null ? Regex.Replace(Regex.Replace(html.Html ?? string.Empty, "<[^>]*>", " "), @"\s+", " ").Trim() : null);
+                Add(lines, html != null ? Regex.Replace(Regex.Replace(html.Html ?? string.Empty, "<[^>]*>", " "), @"\s+", " ").Trim() : null);
                 return;
             }
             var map = element as MapExtended;
@@ -216,7 +209,7 @@ namespace TaltaTra.Phone
                 foreach (Cell cell in list.TemplatedItems)
                 {
                     var row = new List<string>();
-                    CollectCell(cell, row);
+                    Collect(((ViewCell)cell).View, Everywhere, row);
                     lines.Add("- " + string.Join(" | ", row));
                 }
                 Collect(list.FooterElement, Everywhere, lines);
@@ -238,33 +231,6 @@ namespace TaltaTra.Phone
                 }
             }
             return false;
-        }
-
-        private static void CollectCell(Cell cell, List<string> row)
-        {
-            var text = cell as TextCell;
-            if (text != null)
-            {
-                Add(row, text.Text);
-                Add(row, text.Detail);
-            }
-            var switchCell = cell as SwitchCell;
-            if (switchCell != null)
-            {
-                Add(row, switchCell.Text);
-                row.Add(switchCell.On ? "[x]" : "[ ]");
-            }
-            var entryCell = cell as EntryCell;
-            if (entryCell != null)
-            {
-                Add(row, entryCell.Label);
-                row.Add(("<" + entryCell.Placeholder + "> " + entryCell.Text).TrimEnd());
-            }
-            var viewCell = cell as ViewCell;
-            if (viewCell != null)
-            {
-                Collect(viewCell.View, Everywhere, row);
-            }
         }
 
         private static void Add(List<string> lines, string text)
