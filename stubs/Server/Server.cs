@@ -1,5 +1,5 @@
-// Stand-in for the app's web service ({Domain}/api/V1/{en|fr|de}/Controller/Action, the contract of
-// shared DESIGN.md "The web service contract") and for the phone-app registration service
+// Stand-in for the app's web service ({Domain}/api/V1/{en|fr|de}/Controller/Action, as ExternalApi
+// calls it) and for the phone-app registration service
 // (GET /WebServices/PhoneAppService.asmx/RegisterV2). An HttpListener on 127.0.0.1 answers from the data of
 // data.json and keeps accounts, bookings and devices in memory. Business errors answer 200 with Errors[].
 // Alone: dotnet run --project stubs/Server -- http://127.0.0.1:5000/
@@ -128,7 +128,7 @@ namespace TaltaTra.Server
             {
                 body = reader.ReadToEnd();
             }
-            var received = new ReceivedRequest { Method = request.HttpMethod, PathAndQuery = request.Url.PathAndQuery, Body = body };
+            var received = new ReceivedRequest { PathAndQuery = request.Url.PathAndQuery, Body = body };
             int status;
             string type, text;
             lock (this.gate)
@@ -137,7 +137,7 @@ namespace TaltaTra.Server
                 try
                 {
                     var front = this.Front;
-                    (status, type, text) = front != null ? (front.Value.Status, "text/html; charset=utf-8", front.Value.Page) : this.Route(request, body, received);
+                    (status, type, text) = front != null ? (front.Value.Status, "text/html; charset=utf-8", front.Value.Page) : this.Route(request, body);
                 }
                 catch (Exception ex)
                 {
@@ -152,7 +152,7 @@ namespace TaltaTra.Server
             context.Response.Close();
         }
 
-        private (int, string, string) Route(HttpListenerRequest request, string body, ReceivedRequest received)
+        private (int, string, string) Route(HttpListenerRequest request, string body)
         {
             var path = request.Url.AbsolutePath;
             if (request.HttpMethod == "GET" && path.Equals("/WebServices/PhoneAppService.asmx/RegisterV2", StringComparison.OrdinalIgnoreCase))
@@ -164,7 +164,6 @@ namespace TaltaTra.Server
             if (s.Length == 5 && s[0].Equals("api", StringComparison.OrdinalIgnoreCase) && s[1].Equals("V1", StringComparison.OrdinalIgnoreCase)
                 && Languages.Contains(s[2]) && this.routes.TryGetValue(request.HttpMethod + " " + s[3] + "/" + s[4], out handler))
             {
-                received.Language = s[2];
                 var json = request.HttpMethod == "POST" ? JObject.Parse(body) : null;
                 return (200, JsonType, handler(json, request.QueryString).ToString(Formatting.None));
             }
@@ -446,7 +445,6 @@ namespace TaltaTra.Server
                     FlightId = flight.Id,
                     NumberOfSeats = sent.NumberOfSeats,
                     Status = "Confirmed",
-                    BookingRequestIdentifier = sent.BookingRequestIdentifier,
                 };
                 this.bookings.Add(booking);
                 return Ok(new { FlightBookingId = booking.FlightBookingId.ToString(CultureInfo.InvariantCulture), booking.Identifier });
@@ -499,7 +497,7 @@ namespace TaltaTra.Server
                 booking.NumberOfSeats,
                 flight.PriceBySeat,
                 flight.Currency,
-                PriceText = PriceText(flight.Currency, flight.PriceBySeat * booking.NumberOfSeats),
+                PriceText = PriceText(flight.Currency, flight.PriceBySeat) + " / seat",
                 FlightBookingStatus = booking.Status,
                 FlightDetail = this.Detail(flight),
             });
@@ -509,7 +507,7 @@ namespace TaltaTra.Server
 
         private string RegisterDevice(NameValueCollection q)
         {
-            var device = new RegisteredDevice { Id = q["iddevice"], Name = q["name"], Token = q["devicetoken"], Type = q["devicetype"], Language = q["language"] };
+            var device = new RegisteredDevice { Id = q["iddevice"], Name = q["name"], Token = q["devicetoken"], Language = q["language"] };
             this.devices.RemoveAll(d => d.Id == device.Id);
             this.devices.Add(device);
             return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<boolean xmlns=\"http://tempuri.org/\">true</boolean>";
@@ -541,7 +539,6 @@ namespace TaltaTra.Server
         {
             public int FlightId { get; set; }
             public int NumberOfSeats { get; set; }
-            public string BookingRequestIdentifier { get; set; }
         }
     }
 }

@@ -75,7 +75,6 @@ namespace TaltaTra.Server
         public string Phone { get; set; }
         public decimal? Weight { get; set; }
         public string Language { get; set; }
-        public string DeviceId { get; set; }
 
         /// <summary>A booking needs first and last name, address, zip, city, country and phone.</summary>
         public bool IsProfileCompleteForBooking
@@ -110,7 +109,6 @@ namespace TaltaTra.Server
         public int FlightId { get; set; }
         public int NumberOfSeats { get; set; }
         public string Status { get; set; }
-        public string BookingRequestIdentifier { get; set; }
     }
 
     /// <summary>A device as RegisterV2 received it (query values, URL-decoded).</summary>
@@ -119,18 +117,13 @@ namespace TaltaTra.Server
         public string Id { get; set; }
         public string Name { get; set; }
         public string Token { get; set; }
-        public string Type { get; set; }
         public string Language { get; set; }
     }
 
     public class ReceivedRequest
     {
-        public string Method { get; set; }
         public string PathAndQuery { get; set; }
         public string Body { get; set; }
-
-        /// <summary>en, fr or de for the /api/V1/{lang}/ calls, else null.</summary>
-        public string Language { get; set; }
     }
 
     /// <summary>The content of data.json.</summary>

@@ -7,7 +7,7 @@ namespace TaltaTra.Tests
     using Phone = TaltaTra.Phone.Phone;
     using SignInAccount = TaltaTra.Phone.SignInAccount;
 
-    /// <summary>Jobs J10-J14 and J17: log in, password reset, Facebook, register, profile, log out.</summary>
+    /// <summary>Log in, password reset, Facebook, register, profile, log out.</summary>
     public class AccountTests : AppTest
     {
         [Fact]

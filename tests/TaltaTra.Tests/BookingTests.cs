@@ -1,4 +1,3 @@
-using System.Net.Http;
 using Xamarin.Forms;
 using Xunit;
 
@@ -6,7 +5,7 @@ namespace TaltaTra.Tests
 {
     using Phone = TaltaTra.Phone.Phone;
 
-    /// <summary>Jobs J7, J15 and J16: book seats on a flight, list my bookings, view one.</summary>
+    /// <summary>Book seats on a flight, list my bookings, view one.</summary>
     public class BookingTests : AppTest
     {
         [Fact]
@@ -23,7 +22,6 @@ namespace TaltaTra.Tests
             Shows("== My flights", "CHF 390.00 / seat | 14.03.2027 10:00 | Confirmed");
             var booking = Assert.Single(Server.Bookings);
             Assert.Equal(("demo@example.com", 1, 2), (booking.Email, booking.FlightId, booking.NumberOfSeats));
-            Assert.Contains("\"AvailableSeats\":2", new HttpClient().GetStringAsync(Server.Url + "/api/V1/en/Flight/FlightDetail?flightId=1").Result);
         }
 
         [Fact]

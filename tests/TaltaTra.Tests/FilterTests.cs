@@ -7,7 +7,7 @@ namespace TaltaTra.Tests
     using Phone = TaltaTra.Phone.Phone;
 
     /// <summary>
-    /// Filtering the open flights (JOBS.md J5): the slide-in panel and the Filters page.
+    /// Filtering the open flights: the slide-in panel and the Filters page.
     /// </summary>
     public class FilterTests : AppTest
     {

@@ -6,7 +6,7 @@ namespace TaltaTra.Tests
     using Phone = TaltaTra.Phone.Phone;
 
     /// <summary>
-    /// Open flights on the map and in the list, one flight's detail and its sharing (JOBS.md J3, J4, J6, J8, J9).
+    /// Open flights on the map and in the list, one flight's detail and its sharing.
     /// </summary>
     public class FlightTests : AppTest
     {

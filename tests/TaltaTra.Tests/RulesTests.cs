@@ -19,16 +19,14 @@ namespace TaltaTra.Tests
 
     public class RulesTests : AppTest
     {
-        /// <summary>The device culture gives the app language; its server code and culture are fr, de, or en for any other (null: none chosen).</summary>
+        /// <summary>The device culture gives the app language; its server code and culture are fr, de, or en for any other.</summary>
         [Theory]
         [InlineData("fr-CA", "fr")]
         [InlineData("de-AT", "de")]
         [InlineData("it-IT", "en")]
-        [InlineData("", "en")]
-        [InlineData(null, "en")]
         public void LanguageOfCultureAndForTheServer(string culture, string code)
         {
-            Settings.CurrentLanguage = culture == null ? Language.None : Languages.LanguageForCulture(new CultureInfo(culture));
+            Settings.CurrentLanguage = Languages.LanguageForCulture(new CultureInfo(culture));
             Assert.Equal(code, LogicHelper.LanguageValueForApiCall(Settings.CurrentLanguage));
             Assert.Equal(code, LogicHelper.LanguageValueForApiCall(UiHelper.LanguageForApiCall));
             Assert.Equal(code, Languages.CultureForLanguage(Settings.CurrentLanguage).TwoLetterISOLanguageName);

@@ -224,15 +224,8 @@ namespace TaltaTra.Helpers
                 values = new Dictionary<string, JToken>();
                 if (File.Exists(FilePath))
                 {
-                    try
-                    {
-                        values = JsonConvert.DeserializeObject<Dictionary<string, JToken>>(File.ReadAllText(FilePath))
-                                 ?? values;
-                    }
-                    catch (JsonException)
-                    {
-                        // An unreadable file starts again from the defaults.
-                    }
+                    values = JsonConvert.DeserializeObject<Dictionary<string, JToken>>(File.ReadAllText(FilePath))
+                             ?? values;
                 }
             }
 

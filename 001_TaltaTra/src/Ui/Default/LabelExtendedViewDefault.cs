@@ -18,9 +18,6 @@ namespace TaltaTra.Ui.Default
                 FontSize = UiConstants.DefaultTextSize,
                 TextColor = UiConstants.DefaultTextColor
             };
-            // LabelExtended.MaxLines hides Label.MaxLines and no renderer reads it, so the limit is
-            // also given to Xamarin.Forms, which applies it itself.
-            ((Label)Label).MaxLines = maxLines;
             Padding = UiConstants.DefaultTextPadding;
             Content = Label;
         }
