@@ -161,10 +161,10 @@ namespace TaltaTra.Phone
             });
         }
 
-        /// <summary>The user presses the phone's back button.</summary>
+        /// <summary>The user presses the phone's back button: the page on top (a modal one first) handles it.</summary>
         public static void Back()
         {
-            Run(() => renderers.App.MainPage.SendBackButtonPressed());
+            Run(() => renderers.Root.SendBackButtonPressed());
         }
 
         /// <summary>The user pulls the list on the screen down to refresh it.</summary>
