@@ -94,12 +94,11 @@ namespace TaltaTra.Droid
                 if (targetUrl.Scheme == "belvatia")
                 {
                     segments = new System.Collections.Generic.List<string>();
-					// With both FLIGHT_ID and COMPANY_ID present the list holds authority, flight
-					// id, company id, so ListOfFlights would read the flight id's position as its
-					// neighbour only if both are set.
+					// The list holds the authority and then its id: the flight id, or for
+					// ListOfFlights the company id.
 					segments.Add(targetUrl.Authority);
 					int flightId = this.Intent.Extras != null ? this.Intent.Extras.GetInt("FLIGHT_ID", -1) : -1;
-					if (flightId > -1)
+					if (flightId > -1 && targetUrl.Authority != "ListOfFlights")
 					{
 						segments.Add(flightId.ToString());
 					}

@@ -91,35 +91,35 @@ namespace PCLCrypto
     }
 
     /// <summary>
-    /// AES-CBC with PKCS7 padding and a zero IV, as PCLCrypto does when no IV is given.
+    /// AES-CBC with PKCS7 padding; a zero IV when none is given, as PCLCrypto does.
     /// </summary>
     public class CryptographicEngine
     {
-        public byte[] Encrypt(CryptographicKey key, byte[] data)
+        public byte[] Encrypt(CryptographicKey key, byte[] data, byte[] iv = null)
         {
-            using (var aes = CreateAes(key))
+            using (var aes = CreateAes(key, iv))
             using (var encryptor = aes.CreateEncryptor())
             {
                 return encryptor.TransformFinalBlock(data, 0, data.Length);
             }
         }
 
-        public byte[] Decrypt(CryptographicKey key, byte[] data)
+        public byte[] Decrypt(CryptographicKey key, byte[] data, byte[] iv = null)
         {
-            using (var aes = CreateAes(key))
+            using (var aes = CreateAes(key, iv))
             using (var decryptor = aes.CreateDecryptor())
             {
                 return decryptor.TransformFinalBlock(data, 0, data.Length);
             }
         }
 
-        private static Aes CreateAes(CryptographicKey key)
+        private static Aes CreateAes(CryptographicKey key, byte[] iv)
         {
             var aes = Aes.Create();
             aes.Mode = CipherMode.CBC;
             aes.Padding = PaddingMode.PKCS7;
             aes.Key = key.Key;
-            aes.IV = new byte[aes.BlockSize / 8];
+            aes.IV = iv ?? new byte[aes.BlockSize / 8];
             return aes;
         }
     }

@@ -111,6 +111,11 @@ namespace TaltaTra.Tests
             Alerted("Your profile has been saved.");
             Shows("== Map of flights");
             Assert.Equal(("Annecy", "FR"), (Server.Accounts[0].City, Server.Accounts[0].CountryISO));
+            // The password was changed on the website meanwhile: the profile answers its error.
+            Server.Accounts[0].Password = "changed";
+            Menu("Profile");
+            Alerted("Wrong e-mail or password.");
+            Shows("[SAVE]");
         }
 
         [Fact]

@@ -53,6 +53,11 @@ namespace TaltaTra.Tests
             Shows("Booked seats", "1 seat(s)", "Airbus H125", "14.03.2027 09:30 Heliport reception desk, Sion airport", "Marc Favre");
             Phone.Back();
             Shows("== My flights");
+            // The password was changed on the website meanwhile: the reload answers its error.
+            Server.Accounts[0].Password = "changed";
+            Phone.PullToRefresh();
+            Alerted("Wrong e-mail or password.");
+            Assert.False(Phone.Run(() => Phone.Find<ListView>().IsRefreshing));
             Menu("Map of flights");
             Shows("== Map of flights");
         }

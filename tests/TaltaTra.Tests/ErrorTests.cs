@@ -15,7 +15,10 @@ namespace TaltaTra.Tests
             Shows("== List of flights", "Beaune (France)");
             Server.Front = (200, "<html>Hotspot: please sign in</html>");
             Phone.Tap("Beaune (France)");
+            // Before the detail has arrived there is nothing to share.
+            Phone.Tap("Share");
             Assert.True(Phone.WaitFor(() => Phone.Alerts.Any(a => a.IsOpen)), Phone.Screen());
+            Assert.Empty(Phone.Shares);
             Assert.Equal(3, Server.Requests.Count(r => r.PathAndQuery.EndsWith("FlightDetail?flightId=3")));
             Server.Front = null;
             var alert = Alerted("The server could not be reached.");

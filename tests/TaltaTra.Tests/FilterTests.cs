@@ -45,6 +45,24 @@ namespace TaltaTra.Tests
                             Server.Requests.Last(r => r.PathAndQuery.EndsWith("/Flight/OpenFlightsFiltered")).Body);
         }
 
+        [Fact]
+        public void MapKeepsNoSelectionOfAFlightTheListFilteredOut()
+        {
+            Start();
+            Phone.Maps.First(m => m.IsDisplayed).TapMarker("AAT102");
+            Shows("CHF 540.00 / seat");
+            Phone.Tap("List");
+            Shows("Beaune (France)");
+            Phone.Tap("filter_en");
+            Assert.True(Phone.WaitFor(() => Phone.Find<Picker>("Company").Items.Count == 4));
+            Phone.Run(() => Phone.Find<Picker>("Company").SelectedIndex = 2);
+            Phone.Tap("Apply");
+            Assert.True(Phone.WaitFor(() => !Phone.Screen().Contains("Sion")), Phone.Screen());
+            Phone.Tap("Map");
+            Assert.True(Phone.WaitFor(() => Markers() == "T-ADF201 T-ADF202"), Phone.Screen());
+            Assert.DoesNotContain("CHF 540.00 / seat", Phone.Screen());
+        }
+
         private static string Markers()
         {
             return string.Join(" ", Phone.Maps.First(m => m.IsDisplayed).Markers.Select(m => m.Tag).OrderBy(t => t));

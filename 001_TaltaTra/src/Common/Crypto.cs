@@ -1,6 +1,7 @@
 namespace TaltaTra.Common
 {
     using System;
+    using System.Linq;
     using System.Text;
 
     using PCLCrypto;
@@ -34,19 +35,20 @@ namespace TaltaTra.Common
         internal static string EncryptAes(string data, string password, byte[] salt)
         {
             var key = CreateDerivedKey(password, salt, 32, 1000);
-            // No IV is passed here, so both directions must keep to this call pattern or they stop
-            // matching.
+            // A new random IV for each text goes in front of the cipher text, where DecryptAes
+            // reads it back.
+            var iv = CreateSalt(16);
             var aesAlgorithm = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesCbcPkcs7);
             var keyObject = aesAlgorithm.CreateSymmetricKey(key);
-            var encryptedBuffer = WinRTCrypto.CryptographicEngine.Encrypt(keyObject, Encoding.UTF8.GetBytes(data));
-            var encryptedText = Convert.ToBase64String(encryptedBuffer);
+            var encryptedBuffer = WinRTCrypto.CryptographicEngine.Encrypt(keyObject, Encoding.UTF8.GetBytes(data), iv);
+            var encryptedText = Convert.ToBase64String(iv.Concat(encryptedBuffer).ToArray());
 
             return encryptedText;
         }
 
         /// <summary>
-        /// Reverses EncryptAes; input that is not Base64 throws in the conversion, and a wrong
-        /// password or salt fails in Decrypt.
+        /// Reverses EncryptAes, taking the IV from the first 16 bytes; input that is not Base64
+        /// throws in the conversion, and a wrong password or salt fails in Decrypt.
         /// </summary>
         internal static string DecryptAes(string encryptedText, string password, byte[] salt)
         {
@@ -56,7 +58,7 @@ namespace TaltaTra.Common
             var aesAlgorithm = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(SymmetricAlgorithm.AesCbcPkcs7);
             var keyObject = aesAlgorithm.CreateSymmetricKey(key);
 
-            var decryptedBuffer = WinRTCrypto.CryptographicEngine.Decrypt(keyObject, encryptedBuffer);
+            var decryptedBuffer = WinRTCrypto.CryptographicEngine.Decrypt(keyObject, encryptedBuffer.Skip(16).ToArray(), encryptedBuffer.Take(16).ToArray());
 
             return Encoding.UTF8.GetString(decryptedBuffer, 0, decryptedBuffer.Length);
         }

@@ -48,7 +48,7 @@ namespace TaltaTra.Platform
         {
             if (UiHelper.DeviceHeight >= 568)
             {
-                return iosBaseName + "-568h";
+                return iosBaseName + "-568h.png";
             }
             return iosBaseName + ".png";
         }

@@ -194,8 +194,8 @@ namespace TaltaTra.Ui
 
 		/// <summary>
 		/// On Android, this walks up from the cell to its enclosing Page and hooks Disappearing so
-		/// image memory is released when the page goes away. Each parent change adds another
-		/// handler, and the handler is never removed.
+		/// image memory is released once the cell is no longer on the page. Each parent change adds
+		/// another handler, and the handler is never removed.
 		/// </summary>
 		protected override void OnParentSet()
         {
@@ -218,6 +218,15 @@ namespace TaltaTra.Ui
                 {
                     page.Disappearing += (sender, e) =>
                     {
+                        // A page only covered by another one shows its cells again on return,
+                        // so only a cell no longer on the page lets go of its view.
+                        for (Element shown = Parent; shown != null; shown = shown.Parent)
+                        {
+                            if (shown == page)
+                            {
+                                return;
+                            }
+                        }
 
                         if (image != null && image.Image != null)
                         {

@@ -195,8 +195,8 @@ namespace TaltaTra.Ui
 
 
 		/// <summary>
-		/// On Android, this finds the owning Page and frees image memory when it disappears. A
-		/// handler is added on every parent change and is never unsubscribed.
+		/// On Android, this finds the owning Page and frees image memory once the cell is no longer
+		/// on it. A handler is added on every parent change and is never unsubscribed.
 		/// </summary>
 		protected override void OnParentSet()
         {
@@ -217,6 +217,15 @@ namespace TaltaTra.Ui
                 {
                     page.Disappearing += (sender, e) =>
                     {
+                        // A page only covered by another one shows its cells again on return,
+                        // so only a cell no longer on the page lets go of its view.
+                        for (Element shown = Parent; shown != null; shown = shown.Parent)
+                        {
+                            if (shown == page)
+                            {
+                                return;
+                            }
+                        }
 
                         if (image != null && image.Image != null)
                         {

@@ -149,6 +149,10 @@ namespace TaltaTra.Ui
 			// Subscriptions exist only while the page is visible. Each one is removed in
 			// OnDisappearing, so repeated appearing does not register twice.
 			SubscribeToInternalEvents();
+			if (pageBase != null)
+			{
+				pageBase.OnAppearing();
+			}
 		}
 		
 		//-----------------------------------------------------------
@@ -160,10 +164,8 @@ namespace TaltaTra.Ui
 			UnsubscribeFromInternalEvents();
 			if (pageBase != null)
 			{
+				// Stopped while the page is hidden; OnAppearing starts it again.
 				pageBase.OnDisappearing();
-				// Once cleared it is not recreated in OnAppearing. After the first disappearing,
-				// results of server calls no longer reach PageBase.
-				pageBase = null;
 			}
 		}
 		

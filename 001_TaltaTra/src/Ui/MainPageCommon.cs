@@ -38,9 +38,9 @@ namespace TaltaTra.Ui
 			if (pageBase == null)
 				throw new ArgumentNullException("pageBase");
 			
-			pageBase.ShowWaiting();
 			if (Flights == null)
 			{
+				pageBase.ShowWaiting();
 				//first time
 				//which filter to apply ? default one in settings or parameter based (from caller)
 				//test if empty from settings

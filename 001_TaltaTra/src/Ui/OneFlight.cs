@@ -604,7 +604,10 @@ namespace TaltaTra.Ui {
       if (page != null) {
         // The icon name is chosen per platform from the three given names.
         var itemShare = new ToolbarItem(GlobalResources.ToolbarShare, PlatformHelper.PictureName("share_ios", "share", "share_wp"), () => {
-          UiHelper.DisplaySharing(this.flightDetail.ShareTitle, this.flightDetail.ShareDescription, this.flightDetail.ShareLink, this.flightDetail.ShareImageLink);
+          // Until the detail has arrived there is nothing to share.
+          if (this.flightDetail != null) {
+            UiHelper.DisplaySharing(this.flightDetail.ShareTitle, this.flightDetail.ShareDescription, this.flightDetail.ShareLink, this.flightDetail.ShareImageLink);
+          }
         });
         page.ToolbarItems.Add(itemShare);
       }
@@ -620,9 +623,13 @@ namespace TaltaTra.Ui {
 
     /// <summary>
     /// This must run on the main thread because it touches views. CallResultOk marshals it there.
-    /// It adds markers and the route path each time it runs, including on every reappearance.
+    /// It draws the markers and the route path each time it runs, including on every reappearance,
+    /// in place of those drawn before.
     /// </summary>
     private void LoadFlight() {
+      this.map.RemoveMarker("T-" + this.flightDetail.Identifier);
+      this.map.RemoveMarker("L-" + this.flightDetail.Identifier);
+      this.map.ClearPaths();
       // Marker titles are prefixed "T-" for take-off and "L-" for landing so the two markers of
       // the same flight have distinct titles.
       this.map.AddMarker(this.flightDetail.StartLocation.Latitude, this.flightDetail.StartLocation.Longitude, this.flightDetail.Aircraft.ImageNameForKindName, true, "T-" + this.flightDetail.Identifier);

@@ -722,6 +722,10 @@ namespace TaltaTra.Ui
         /// </summary>
         private void LoadFlightBooking()
         {
+            // A reappearing page draws its markers and route again, in place of those drawn before.
+            map.RemoveMarker("T-" + flightBookingDetail.Identifier);
+            map.RemoveMarker("L-" + flightBookingDetail.Identifier);
+            map.ClearPaths();
             // The marker keys are "T-" and "L-" followed by the booking identifier. This keeps the
             // take-off and landing markers of one booking distinct, and the boolean marks which
             // one is the take-off.
@@ -862,20 +866,22 @@ namespace TaltaTra.Ui
                     {
                         // The result is written from the API callback and read on the UI thread,
                         // which is why the field is volatile. Any error from the server only shows
-                        // the first message as an alert, and the booking is then not loaded.
-                        flightBookingDetail = result as UserFlightBookingDetailResponseContainer;
-                        if (flightBookingDetail.Errors != null && flightBookingDetail.Errors.Count > 0)
+                        // the first message as an alert, and the booking is then not loaded nor
+                        // kept.
+                        var detail = result as UserFlightBookingDetailResponseContainer;
+                        if (detail.Errors != null && detail.Errors.Count > 0)
                         {
                             UiHelper.BeginInvokeOnMainThreadSafe(() =>
                             {
                                 PlatformHelper.DisplayAlert(NavigationState.NavigationPage,
                                     GlobalResources.RegisterError,
-                                    flightBookingDetail.Errors[0].ErrorMessage,
+                                    detail.Errors[0].ErrorMessage,
                                     GlobalResources.Ok);
                             });
                         }
                         else
                         {
+                            flightBookingDetail = detail;
                             // Loading touches views and the map, so it is marshalled to the main
                             // thread instead of running on the callback's thread.
                             UiHelper.BeginInvokeOnMainThreadSafe(() =>

@@ -59,15 +59,14 @@ namespace TaltaTra.Ui
                 // before matching against a flight identifier. An identifier shorter than two
                 // characters throws here.
                 lastFlightDetail = items.FirstOrDefault(i => i.Identifier == (e.Identifier).Substring(2));
-                // This runs before the null check, and PrepareNearFlights calls a method on its
-                // argument, so a touch whose identifier matches no loaded flight reaches that call
-                // with a null flight.
-                nearFlightDetails = PrepareNearFlights(lastFlightDetail);
 
                 flightInformation.BindingContext = lastFlightDetail;
                 
+                // A touch whose identifier matches no loaded flight, e.g. a restored selection
+                // of a flight filtered out since, selects nothing.
                 if (lastFlightDetail != null)
                 {
+                    nearFlightDetails = PrepareNearFlights(lastFlightDetail);
                     DisplayFlightInformation(e.Identifier, lastFlightDetail2);
                 }
             };

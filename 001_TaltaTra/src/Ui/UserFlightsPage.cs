@@ -43,8 +43,8 @@ namespace TaltaTra.Ui
             listView = new ListViewRecycleDefault {ItemTemplate = template, BackgroundColor = UiConstants.DefaultListItemBackgroundColor, RowHeight = FlightBookingCell.CellHeight, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, SeparatorColor = UiConstants.DefaultListItemSeparatorColor, SeparatorVisibility = SeparatorVisibility.None};
             listView.ItemTapped += ListViewItemTapped;
             listView.IsPullToRefreshEnabled = true;
-            // Pull-to-refresh is ended in DisplayFlightBookings, which only runs after a result
-            // without errors.
+            // Pull-to-refresh is ended in DisplayFlightBookings, or after the error of a result
+            // with errors.
             listView.RefreshCommand = new Command (ReloadList);
 
             var stack = new StackLayoutDefault
@@ -185,9 +185,9 @@ namespace TaltaTra.Ui
                 if (bookings.Errors != null && bookings.Errors.Count > 0) {
                     UiHelper.BeginInvokeOnMainThreadSafe (() => 
                         {
-                            // Only the first error message is shown. The error branch never calls
-                            // EndRefresh.
+                            // Only the first error message is shown.
                             PlatformHelper.DisplayAlert(NavigationState.NavigationPage, GlobalResources.RegisterError, bookings.Errors[0].ErrorMessage, GlobalResources.Ok);
+                            listView.EndRefresh ();
                         }
                     );
                 } else {

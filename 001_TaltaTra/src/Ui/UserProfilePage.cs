@@ -323,7 +323,6 @@ namespace TaltaTra.Ui
 				if (this.accountResult.Errors != null && this.accountResult.Errors.Count > 0)
 				{
 					UiHelper.BeginInvokeOnMainThreadSafe(() => PlatformHelper.DisplayAlert(NavigationState.NavigationPage, GlobalResources.RegisterError, this.accountResult.Errors[0].ErrorMessage, GlobalResources.Ok));
-					return;
 				}
 				else
 				{

@@ -27,6 +27,12 @@ namespace TaltaTra.Droid.Controls
 			{ 
 				e.OldElement.PropertyChanged -= ElementOnPropertyChanged;
 			}
+
+			// Nothing to show once the element is removed
+			if (e.NewElement == null)
+			{
+				return;
+			}
  
 			// Should I create the NativeControl or reuse the old one only set properties
 			if (Control == null)

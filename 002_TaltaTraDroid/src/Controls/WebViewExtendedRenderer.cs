@@ -66,7 +66,8 @@ namespace TaltaTra.Droid.Controls{
 
 			// Unbinding the old element first stops it from still driving this view.
 			Unbind (e.OldElement);
-			Bind ();
+			if (e.NewElement != null)
+				Bind ();
 
 		}
 

@@ -47,17 +47,19 @@ namespace TaltaTra.Droid.Extension
                 throw new ArgumentNullException(nameof(e));
             }
 
-            // On detach, the touch hook and swipe handlers are removed so the old pager and
-            // listener no longer call into this renderer.
+            // On detach, the touch hook, swipe handlers and pages subscription are removed so the
+            // old pager, listener and element no longer call into this renderer.
             if (e.NewElement == null)
             {
-                if (ViewGroup != null && ViewGroup.ChildCount > 0)
+                // The pager kept at setup: child 0 is the indicator by now.
+                if (viewPager != null)
                 {
-                    var viewPager = ViewGroup.GetChildAt(0) as ViewPager;
-                    if (viewPager != null)
-                    {
-                        viewPager.Touch -= HandleTouch;
-                    }
+                    viewPager.Touch -= HandleTouch;
+                }
+
+                if (e.OldElement != null)
+                {
+                    ((CarouselPageExtended)e.OldElement).PagesModified -= PagesModifed;
                 }
 
                 listener.OnSwipeLeft -= HandleOnSwipeLeft;

@@ -16,6 +16,10 @@ namespace TaltaTra.Droid.Extension
         /// Shared by all instances and created by the first constructor.
         /// </summary>
         private static Android.Graphics.BitmapFactory.Options decodingOptions;
+        /// <summary>
+        /// The download of the current source; cancelled when the source changes.
+        /// </summary>
+        private BitmapDownloaderTask downloaderTask;
 
         public ImageExtendedRenderer()
         {
@@ -55,6 +59,11 @@ namespace TaltaTra.Droid.Extension
                 // The ImageView is created only on first attach and then reused for later
                 // elements.
                 SetNativeControl(new Android.Widget.ImageView(Context));
+            }
+            // A detached renderer has no element to show.
+            if (e.NewElement == null)
+            {
+                return;
             }
             UpdateBitmap();
             UpdateAspect();
@@ -99,6 +108,12 @@ namespace TaltaTra.Droid.Extension
 
         private void UpdateBitmap()
         {
+            // An earlier download that ends later must not overwrite the new picture.
+            if (downloaderTask != null)
+            {
+                downloaderTask.Cancel(true);
+                downloaderTask = null;
+            }
             if (Element != null)
             {
                 var uri = Element.Source as Xamarin.Forms.UriImageSource;
@@ -106,7 +121,8 @@ namespace TaltaTra.Droid.Extension
                 {
                     // The old picture is cleared so it does not show while the new download runs.
                     Control.SetImageBitmap(null);
-                    new BitmapDownloaderTask(Control).Execute(uri.Uri.AbsoluteUri);
+                    downloaderTask = new BitmapDownloaderTask(Control);
+                    downloaderTask.Execute(uri.Uri.AbsoluteUri);
                 }
 
                 var extended = Element.Source as Xamarin.Forms.FileImageSource;

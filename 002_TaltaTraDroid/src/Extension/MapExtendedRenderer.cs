@@ -53,6 +53,10 @@ namespace TaltaTra.Droid.Extension
             if (e.OldElement != null)
                 Destroy(e.OldElement);
 
+            // A removed element gets no new map.
+            if (e.NewElement == null)
+                return;
+
             Native.Initialize();
 
             map = new Map();

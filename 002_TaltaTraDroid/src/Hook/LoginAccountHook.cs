@@ -61,10 +61,14 @@ namespace TaltaTra.Droid.Hook
             var account = AccountStore.Create((FormsAppCompatActivity)Forms.Context).FindAccountsForService("BelvaTia").FirstOrDefault();
 
             var request = new OAuth2Request("GET", new Uri("https://graph.facebook.com/me?fields=email,first_name,last_name"), null, account);
-            // Completes on a background task; on failure t.Result throws and neither loaded event
-            // is raised.
+            // Completes on a background task; a failed request raises ErrorAccountLoaded.
             var response = request.GetResponseAsync().ContinueWith(t =>
             {
+                if (t.IsFaulted || t.IsCanceled)
+                {
+                    InvokeErrorAccountLoaded();
+                    return;
+                }
                 var rawResult = (t.Result).GetResponseText();
                 var me = JsonConvert.DeserializeObject(rawResult);
 

@@ -24,12 +24,16 @@ namespace TaltaTra.Droid.Pages
     public class LoginFacebookPageRenderer : PageRenderer
     {
         /// <summary>
-        /// Builds the Facebook OAuth flow each time the page element changes and launches its UI as
-        /// a separate activity.
+        /// Builds the Facebook OAuth flow when the page is first shown and launches its UI as a
+        /// separate activity.
         /// </summary>
         protected override void OnElementChanged(ElementChangedEventArgs<Page> e)
         {
             base.OnElementChanged(e);
+
+            // Once only, and not for a page that is gone
+            if (e.OldElement != null || e.NewElement == null)
+                return;
 
             var activity = this.Context as Activity;
             var auth = new OAuth2Authenticator(
@@ -51,10 +55,14 @@ namespace TaltaTra.Droid.Pages
                     accountStore.Save(eventArgs.Account, "BelvaTia");
 
                     var request = new OAuth2Request("GET", new Uri("https://graph.facebook.com/me?fields=email,first_name,last_name"), null, eventArgs.Account);
-                    // Runs on a background task; a failed request makes t.Result throw there and
-                    // no hook event is raised.
+                    // Runs on a background task; a failed request is reported as an error.
                     var response = request.GetResponseAsync().ContinueWith(t =>
                     {
+                        if (t.IsFaulted || t.IsCanceled)
+                        {
+                            LoginAccountHook.InvokeErrorRegistered();
+                            return;
+                        }
                         var rawResult = (t.Result).GetResponseText();
                         var me = JsonConvert.DeserializeObject(rawResult);
 

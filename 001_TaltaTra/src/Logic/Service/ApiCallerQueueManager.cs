@@ -38,7 +38,13 @@ namespace TaltaTra.Logic.Service
             return Task.Run(() =>
                 {
                     IApiCallerDone caller = null;
-                    parentView.TryGetTarget(out caller);
+                    // After Stop there is no caller left to answer.
+                    var view = parentView;
+                    if (view == null)
+                    {
+                        return;
+                    }
+                    view.TryGetTarget(out caller);
                     apiCaller = new ApiCaller(caller, call);
                     if (call.Download)
                     {

@@ -15,7 +15,7 @@ namespace TaltaTra.Logic.Service
 
         internal CallerWaiting (CallKind callKind, Common.Language language, bool download, params object[] parameters)
         {
-            Id = currentId = Interlocked.Increment(ref currentId);
+            Id = Interlocked.Increment(ref currentId);
             this.CallKind = callKind;
             Language = language;
             Parameters = parameters;
