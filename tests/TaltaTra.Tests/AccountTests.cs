@@ -131,18 +131,5 @@ namespace TaltaTra.Tests
             Assert.False(Settings.IsAuthenticatedNow);
             Assert.Single(Server.Requests, r => r.PathAndQuery.EndsWith("/Account/LogOutUser"));
         }
-
-        /// <summary>Starts the app and logs in as the demo user with the password typed.</summary>
-        private void LogIn(string password)
-        {
-            Start();
-            Menu("Login");
-            Phone.Run(() =>
-            {
-                Phone.Find<Entry>("Email").Text = "demo@example.com";
-                Phone.Find<Entry>("Password").Text = password;
-            });
-            Phone.Tap("Log in");
-        }
     }
 }

@@ -41,6 +41,19 @@ namespace TaltaTra.Tests
             Assert.True(Phone.WaitFor(() => Phone.Maps.Any(m => m.IsDisplayed && m.Markers.Count > 0)), Phone.Screen());
         }
 
+        /// <summary>Starts the app and logs in as the demo user with the password typed.</summary>
+        protected void LogIn(string password)
+        {
+            Start();
+            Menu("Login");
+            Phone.Run(() =>
+            {
+                Phone.Find<Xamarin.Forms.Entry>("Email").Text = "demo@example.com";
+                Phone.Find<Xamarin.Forms.Entry>("Password").Text = password;
+            });
+            Phone.Tap("Log in");
+        }
+
         /// <summary>Waits until the screen shows every text.</summary>
         protected static string Shows(params string[] texts)
         {

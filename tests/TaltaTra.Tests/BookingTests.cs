@@ -65,14 +65,7 @@ namespace TaltaTra.Tests
         /// <summary>Logs in as the demo user, opens the first flight from the list and its booking panel.</summary>
         private void LogInAndOpenBookingPanel()
         {
-            Start();
-            Menu("Login");
-            Phone.Run(() =>
-            {
-                Phone.Find<Entry>("Email").Text = "demo@example.com";
-                Phone.Find<Entry>("Password").Text = "demo1234";
-            });
-            Phone.Tap("Log in");
+            LogIn("demo1234");
             Alerted("You are now logged in.");
             Phone.Tap("List");
             Shows("CHF 390.00 / seat");
