@@ -5,14 +5,14 @@ namespace TaltaTra.Logic.Service
 {
     class ApiCallerQueueManager
     {
-        private const int RetryWatingTimeInitial = 500;
+        private const int RetryWaitingTimeInitial = 500;
         private const int RetryWaitingTimeMax = 5000;
         private const int SleepDelayWaitIdle = 1000;
         private const int SleepDelayWaitAction = 200;
         private ApiCaller apiCaller;
         private WeakReference<IApiCallerDone> parentView;
         private volatile bool running;
-        private volatile int retryWatingTimeCurrent = RetryWatingTimeInitial;
+        private volatile int retryWaitingTimeCurrent = RetryWaitingTimeInitial;
         private volatile int retryCount;
 
         internal int RetryCount
@@ -70,13 +70,13 @@ namespace TaltaTra.Logic.Service
 
         internal void LastCallSuccess()
         {
-            retryWatingTimeCurrent = RetryWatingTimeInitial;
+            retryWaitingTimeCurrent = RetryWaitingTimeInitial;
             retryCount = 0;
         }
 
         internal void RetryReset()
         {
-            retryWatingTimeCurrent = RetryWatingTimeInitial;
+            retryWaitingTimeCurrent = RetryWaitingTimeInitial;
             retryCount = 0;
         }
 
@@ -84,8 +84,8 @@ namespace TaltaTra.Logic.Service
         {
             Task.Run(async () =>
                 {
-                    await Task.Delay(retryWatingTimeCurrent);
-                    retryWatingTimeCurrent = Math.Min(2 * retryWatingTimeCurrent, RetryWaitingTimeMax);
+                    await Task.Delay(retryWaitingTimeCurrent);
+                    retryWaitingTimeCurrent = Math.Min(2 * retryWaitingTimeCurrent, RetryWaitingTimeMax);
                     retryCount++;
                     EnqueueCaller(call);
                 }
