@@ -55,21 +55,21 @@ namespace TaltaTra.Logic
         /// <summary>
         /// Return a suitable zoom level corresponding to latitude and longitude differences
         /// </summary>
-        /// <param name="deltatLongitude">The longitude delta</param>
+        /// <param name="deltaLongitude">The longitude delta</param>
         /// <param name="deltaLatitude">The latitude delta</param>
-        internal static float ZoomLevelForZone(double deltatLongitude, double deltaLatitude)
+        internal static float ZoomLevelForZone(double deltaLongitude, double deltaLatitude)
         {
             float zoomLevel = 8;
 
-            if ((deltatLongitude > 4) || (deltaLatitude > 4))
+            if ((deltaLongitude > 4) || (deltaLatitude > 4))
             {
                 zoomLevel = 4;
             }
-            else if ((deltatLongitude > 3) || (deltaLatitude > 3))
+            else if ((deltaLongitude > 3) || (deltaLatitude > 3))
             {
                 zoomLevel = 6;
             }
-            else if ((deltatLongitude > 1) || (deltaLatitude > 1))
+            else if ((deltaLongitude > 1) || (deltaLatitude > 1))
             {
                 zoomLevel = 7;
             }
