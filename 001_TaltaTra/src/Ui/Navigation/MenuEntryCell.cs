@@ -18,38 +18,36 @@ namespace TaltaTra.Ui.Navigation
         public MenuEntryCell()
         {
             label = new LabelViewMenuDefault();
-            ((BindableObject)label.Label).SetBinding(Xamarin.Forms.Label.TextProperty, (BindingBase)new Binding("Text"));
-            ((VisualElement)label.Label).HeightRequest = (double)UiConstants.MenuItemHeight;
+            label.Label.SetBinding(Label.TextProperty, new Binding("Text"));
+            label.Label.HeightRequest = UiConstants.MenuItemHeight;
             label.Label.TextColor = UiConstants.MenuItemTextColor;
-            var menuEntryCell = this;
-            var image1 = new Image();
-            image1.Aspect = Aspect.AspectFit;
-            image1.HorizontalOptions = LayoutOptions.End;
-            image1.VerticalOptions = LayoutOptions.Center;
-            ((VisualElement)image1).IsVisible = false;
-            menuEntryCell.image = image1;
-            ((BindableObject)image).SetBinding(Xamarin.Forms.Image.SourceProperty, (BindingBase)new Binding("ExpandedImageSource"));
-            var menuEntryCell1 = this;
-            var image2 = new Image();
-            image2.Aspect = Aspect.AspectFit;
-            image2.HorizontalOptions = LayoutOptions.End;
-            image2.VerticalOptions = LayoutOptions.Center;
-            ((VisualElement)image2).IsVisible = true;
-            ((VisualElement)image2).HeightRequest = 28.0;
-            ((VisualElement)image2).WidthRequest = 50.0;
-            menuEntryCell1.icon = image2;
-            ((BindableObject)icon).SetBinding(Xamarin.Forms.Image.SourceProperty, (BindingBase)new Binding("IconImageSource"));
-            var menuEntryCell2 = this;
-            var stackLayoutDefault = new StackLayoutDefault();
-            stackLayoutDefault.BackgroundColor = UiConstants.MenuItemBackgroundColor;
-            stackLayoutDefault.Orientation = StackOrientation.Horizontal;
-            stackLayoutDefault.HorizontalOptions = LayoutOptions.StartAndExpand;
-            stackLayoutDefault.VerticalOptions = LayoutOptions.StartAndExpand;
-            stackLayoutDefault.Children.Add((View)icon);
-            stackLayoutDefault.Children.Add((View)label);
-            stackLayoutDefault.Children.Add((View)image);
-            menuEntryCell2.viewLayout = stackLayoutDefault;
-            this.View = (View)viewLayout;
+            image = new Image
+            {
+                Aspect = Aspect.AspectFit,
+                HorizontalOptions = LayoutOptions.End,
+                VerticalOptions = LayoutOptions.Center,
+                IsVisible = false
+            };
+            image.SetBinding(Image.SourceProperty, new Binding("ExpandedImageSource"));
+            icon = new Image
+            {
+                Aspect = Aspect.AspectFit,
+                HorizontalOptions = LayoutOptions.End,
+                VerticalOptions = LayoutOptions.Center,
+                IsVisible = true,
+                HeightRequest = 28.0,
+                WidthRequest = 50.0
+            };
+            icon.SetBinding(Image.SourceProperty, new Binding("IconImageSource"));
+            viewLayout = new StackLayoutDefault
+            {
+                BackgroundColor = UiConstants.MenuItemBackgroundColor,
+                Orientation = StackOrientation.Horizontal,
+                HorizontalOptions = LayoutOptions.StartAndExpand,
+                VerticalOptions = LayoutOptions.StartAndExpand,
+                Children = { icon, label, image }
+            };
+            View = viewLayout;
         }
 
         /// <summary>
@@ -59,12 +57,9 @@ namespace TaltaTra.Ui.Navigation
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            bool flag = false;
-            Thickness thickness = UiConstants.MenuItemPadding;
-            Color color = UiConstants.White;
-            ((VisualElement)image).IsVisible = flag;
-            ((Layout)viewLayout).Padding = thickness;
-            label.Label.TextColor = color;
+            image.IsVisible = false;
+            viewLayout.Padding = UiConstants.MenuItemPadding;
+            label.Label.TextColor = UiConstants.White;
         }
     }
 }
