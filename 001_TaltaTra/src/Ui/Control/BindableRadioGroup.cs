@@ -131,7 +131,7 @@ namespace TaltaTra.Ui.Control
                 // ItemId is the item's position in the source. For example, the third item gets id
                 // 2. SelectedIndex and the group's CheckedChanged both use these positions.
                 var i = 0;
-                foreach (var text in ((IEnumerable)(object)newvalue))
+                foreach (var text in (IEnumerable)newvalue)
                 {
                     // The label comes from each item's ToString. TextSize is copied here at
                     // creation; later changes reach the buttons through OnTextSizeChanged.
@@ -152,26 +152,26 @@ namespace TaltaTra.Ui.Control
         private void OnCheckedChanged(object sender, Common.Helper.BooleanEventArgs e)
         {
             // Only CustomRadioButton instances get this handler, so sender is always one of them.
-            var sender2 = sender as CustomRadioButton;
+            var radioButton = sender as CustomRadioButton;
             if (!e.Value)
             {
-                var isfalse = true;
+                var noneChecked = true;
 
                 // se sono in deselezione, e non c'č in altro attivo lo riseleziono
                 foreach (var r in this.rads)
                 {
                     if (r.Checked)
                     {
-                        isfalse = false;
+                        noneChecked = false;
                         break;
                     }
                 }
 
-                if (isfalse)
+                if (noneChecked)
                 {
                     // Going through the Checked setter re-enters this handler with true, which
                     // unchecks the others and raises the group's CheckedChanged.
-                    sender2.Checked = true;
+                    radioButton.Checked = true;
                 }
 
                 return;
@@ -181,7 +181,7 @@ namespace TaltaTra.Ui.Control
             // this handler with false and returns at once, because the sender is still checked.
             foreach (var r in this.rads)
             {
-                if (!sender2.ItemId.Equals(r.ItemId))
+                if (!radioButton.ItemId.Equals(r.ItemId))
                 {
                     r.Checked = false;
                 }
