@@ -147,7 +147,7 @@ namespace TaltaTra.Ui.Navigation
 				// anything instead of rebuilding twice.
 				if (Interlocked.Exchange(ref detailsInModification, 1) == 0)
 				{
-					bool unbounded = false;
+					bool bindingsRemoved = false;
 					try
 					{
 						if (NavigationState.DetailPage != null)
@@ -161,7 +161,7 @@ namespace TaltaTra.Ui.Navigation
 
 							NavigationState.DetailPage.ItemsSource = null;
 							NavigationState.DetailPage.SelectedItem = null;
-							unbounded = true;
+							bindingsRemoved = true;
 						}
 						// New entries are appended first and the old ones are removed from the
 						// front afterwards, so the collection is never empty in between. Example:
@@ -246,7 +246,7 @@ namespace TaltaTra.Ui.Navigation
 					{
 						// Runs even after an error. The SelectedItem binding is TwoWay, so swipes
 						// on the page write back CurrentDetailEntrySelected.
-						if (unbounded)
+						if (bindingsRemoved)
 						{
 							NavigationState.DetailPage.SetBinding(MultiPage<ContentPage>.ItemsSourceProperty, new Binding("DetailItems"));
 							NavigationState.DetailPage.SetBinding(MultiPage<ContentPage>.SelectedItemProperty, new Binding("CurrentDetailEntrySelected", BindingMode.TwoWay));
@@ -288,9 +288,9 @@ namespace TaltaTra.Ui.Navigation
 																		 PlatformHelper.PictureName("list_ios", "list", "list_wp"),
 																		 new Action(() =>
 																													{
-																														var page1 = NavigationState.CurrentCarouselPage;
+																														var carouselPage = NavigationState.CurrentCarouselPage;
 																														// Taps are ignored while the carousel page is busy.
-																														if (page1 != null && page1.IsPageBusy())
+																														if (carouselPage != null && carouselPage.IsPageBusy())
 																														{
 																															return;
 																														}
@@ -314,8 +314,8 @@ namespace TaltaTra.Ui.Navigation
 																		 PlatformHelper.PictureName("map_ios", "map", "map_wp"),
 																		 new Action(() =>
 																													{
-																														var page1 = NavigationState.CurrentCarouselPage;
-																														if (page1 != null && page1.IsPageBusy())
+																														var carouselPage = NavigationState.CurrentCarouselPage;
+																														if (carouselPage != null && carouselPage.IsPageBusy())
 																														{
 																															return;
 																														}
