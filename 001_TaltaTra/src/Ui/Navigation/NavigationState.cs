@@ -110,14 +110,12 @@ namespace TaltaTra.Ui.Navigation
         {
             bool isAuthenticated = Settings.IsAuthenticatedNow;
 
-            // Despite the names, this list holds the entries shown only while logged in, and the
-            // next one those shown only while logged out.
-            IList<MenuKind> optionsWhenLoggedOut = new List<MenuKind>
+            IList<MenuKind> optionsWhenLoggedIn = new List<MenuKind>
                     {
                         MenuKind.UserProfile, MenuKind.UserFlights, MenuKind.Logout
                     };
 
-            IList<MenuKind> optionsWhenLoggedIn = new List<MenuKind>
+            IList<MenuKind> optionsWhenLoggedOut = new List<MenuKind>
                     {
                         MenuKind.Login, MenuKind.Register
                     };
@@ -145,7 +143,7 @@ namespace TaltaTra.Ui.Navigation
 
             if (isAuthenticated)
             {
-                foreach (var menuKind in optionsWhenLoggedIn)
+                foreach (var menuKind in optionsWhenLoggedOut)
                 {
                     var menuEntry = MenuSelection.MenuItems.FirstOrDefault(m => m.Kind == menuKind);
                     if (menuEntry != null)
@@ -154,7 +152,7 @@ namespace TaltaTra.Ui.Navigation
                     }
                 }
 
-                foreach (var menuKind in optionsWhenLoggedOut)
+                foreach (var menuKind in optionsWhenLoggedIn)
                 {
                     // Skips kinds already present, so repeated calls never duplicate entries.
                     if (MenuSelection.MenuItems.FirstOrDefault(m=> m.Kind == menuKind) == null)
@@ -165,7 +163,7 @@ namespace TaltaTra.Ui.Navigation
             }
             else
             {
-                foreach (var menuKind in optionsWhenLoggedOut)
+                foreach (var menuKind in optionsWhenLoggedIn)
                 {
                     var menuEntry = MenuSelection.MenuItems.FirstOrDefault(m => m.Kind == menuKind);
                     if (menuEntry != null)
@@ -174,7 +172,7 @@ namespace TaltaTra.Ui.Navigation
                     }
                 }
 
-                foreach (var menuKind in optionsWhenLoggedIn)
+                foreach (var menuKind in optionsWhenLoggedOut)
                 {
                     if (MenuSelection.MenuItems.FirstOrDefault(m => m.Kind == menuKind) == null)
                     {
