@@ -687,13 +687,13 @@ namespace TaltaTra.Ui
 
             // aircraft kind
             StackLayout worldAircraftkind = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
-            LabelViewDefault lb1 = new LabelViewDefault
+            LabelViewDefault aircraftKindLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth,
             };
-            PrepareLabel(lb1);
-            lb1.Label.Text = GlobalResources.FilterKindOfAircraft;
-            worldAircraftkind.Children.Add(lb1);
+            PrepareLabel(aircraftKindLabel);
+            aircraftKindLabel.Label.Text = GlobalResources.FilterKindOfAircraft;
+            worldAircraftkind.Children.Add(aircraftKindLabel);
             this.aircraftKindFilter = new PickerExtended
             {
                 WidthRequest = fieldWidth,
@@ -704,13 +704,13 @@ namespace TaltaTra.Ui
 
             // flight kind
             StackLayout worldFlightkind = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
-            LabelViewDefault lb2 = new LabelViewDefault
+            LabelViewDefault flightKindLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth,
             };
-            PrepareLabel(lb2);
-            lb2.Label.Text = GlobalResources.FilterKindOfFlight;
-            worldFlightkind.Children.Add(lb2);
+            PrepareLabel(flightKindLabel);
+            flightKindLabel.Label.Text = GlobalResources.FilterKindOfFlight;
+            worldFlightkind.Children.Add(flightKindLabel);
             this.flightKindFilter = new PickerExtended
             {
                 WidthRequest = fieldWidth,
@@ -721,13 +721,13 @@ namespace TaltaTra.Ui
 
             // company
             StackLayout worldCompany = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
-            LabelViewDefault lb3 = new LabelViewDefault
+            LabelViewDefault companyLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth,
             };
-            PrepareLabel(lb3);
-            lb3.Label.Text = GlobalResources.FilterCompany;
-            worldCompany.Children.Add(lb3);
+            PrepareLabel(companyLabel);
+            companyLabel.Label.Text = GlobalResources.FilterCompany;
+            worldCompany.Children.Add(companyLabel);
             this.companyFilter = new PickerExtended
             {
                 WidthRequest = fieldWidth,
@@ -738,13 +738,13 @@ namespace TaltaTra.Ui
 
             // date from
             StackLayout worldDateFrom = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
-            LabelViewDefault lb4 = new LabelViewDefault
+            LabelViewDefault dateFromLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth
             };
-            PrepareLabel(lb4);
-            lb4.Label.Text = GlobalResources.FilterDateFrom;
-            worldDateFrom.Children.Add(lb4);
+            PrepareLabel(dateFromLabel);
+            dateFromLabel.Label.Text = GlobalResources.FilterDateFrom;
+            worldDateFrom.Children.Add(dateFromLabel);
             this.dateFromFilter = new DatePickerExtended
             {
                 WidthRequest = fieldWidth,
@@ -756,13 +756,13 @@ namespace TaltaTra.Ui
 
             // date to
             StackLayout worldDateTo = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
-            LabelViewDefault lb5 = new LabelViewDefault
+            LabelViewDefault dateToLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth
             };
-            PrepareLabel(lb5);
-            lb5.Label.Text = GlobalResources.FilterDateTo;
-            worldDateTo.Children.Add(lb5);
+            PrepareLabel(dateToLabel);
+            dateToLabel.Label.Text = GlobalResources.FilterDateTo;
+            worldDateTo.Children.Add(dateToLabel);
             this.dateToFilter = new DatePickerExtended
             {
                 WidthRequest = fieldWidth,
@@ -774,14 +774,14 @@ namespace TaltaTra.Ui
 
             // start location
             StackLayout worldStartLocation = new StackLayoutDefault { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Fill, };
-            LabelViewDefault lb6 = new LabelViewDefault
+            LabelViewDefault startLocationLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth,
                 HorizontalOptions = LayoutOptions.Start,
             };
-            PrepareLabel(lb6);
-            lb6.Label.Text = GlobalResources.FIlterStartLocation;
-            worldStartLocation.Children.Add(lb6);
+            PrepareLabel(startLocationLabel);
+            startLocationLabel.Label.Text = GlobalResources.FIlterStartLocation;
+            worldStartLocation.Children.Add(startLocationLabel);
             StackLayout worldStartLocationSub = new StackLayoutDefault
             {
                 Orientation = StackOrientation.Horizontal,
@@ -812,13 +812,13 @@ namespace TaltaTra.Ui
 
             // end location
             StackLayout worldEndLocation = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
-            LabelViewDefault lb7 = new LabelViewDefault
+            LabelViewDefault endLocationLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth,
             };
-            PrepareLabel(lb7);
-            lb7.Label.Text = GlobalResources.FilterEndLocation;
-            worldEndLocation.Children.Add(lb7);
+            PrepareLabel(endLocationLabel);
+            endLocationLabel.Label.Text = GlobalResources.FilterEndLocation;
+            worldEndLocation.Children.Add(endLocationLabel);
             StackLayout worldEndLocationSub = new StackLayoutDefault
             {
                 Orientation = StackOrientation.Horizontal,
@@ -847,13 +847,13 @@ namespace TaltaTra.Ui
 
             // flight identifier
             StackLayout worldFlightIdentifier = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
-            LabelViewDefault lb8 = new LabelViewDefault
+            LabelViewDefault flightCodeLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth
             };
-            PrepareLabel(lb8);
-            lb8.Label.Text = GlobalResources.FilterFlightCode;
-            worldFlightIdentifier.Children.Add(lb8);
+            PrepareLabel(flightCodeLabel);
+            flightCodeLabel.Label.Text = GlobalResources.FilterFlightCode;
+            worldFlightIdentifier.Children.Add(flightCodeLabel);
             this.identifierFilter = new EntryDefaultBrandColor { WidthRequest = fieldWidth };
             worldFlightIdentifier.Children.Add(this.identifierFilter);
             stack.Children.Add(worldFlightIdentifier);
