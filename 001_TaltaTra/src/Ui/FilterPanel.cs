@@ -686,94 +686,94 @@ namespace TaltaTra.Ui
             stack.Children.Add(applyAndResetStack);
 
             // aircraft kind
-            StackLayout worldAircraftkind = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
+            StackLayout aircraftKindRow = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
             LabelViewDefault aircraftKindLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth,
             };
             PrepareLabel(aircraftKindLabel);
             aircraftKindLabel.Label.Text = GlobalResources.FilterKindOfAircraft;
-            worldAircraftkind.Children.Add(aircraftKindLabel);
+            aircraftKindRow.Children.Add(aircraftKindLabel);
             this.aircraftKindFilter = new PickerExtended
             {
                 WidthRequest = fieldWidth,
             };
             PreparePicker(this.aircraftKindFilter);
-            worldAircraftkind.Children.Add(this.aircraftKindFilter);
-            stack.Children.Add(worldAircraftkind);
+            aircraftKindRow.Children.Add(this.aircraftKindFilter);
+            stack.Children.Add(aircraftKindRow);
 
             // flight kind
-            StackLayout worldFlightkind = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
+            StackLayout flightKindRow = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
             LabelViewDefault flightKindLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth,
             };
             PrepareLabel(flightKindLabel);
             flightKindLabel.Label.Text = GlobalResources.FilterKindOfFlight;
-            worldFlightkind.Children.Add(flightKindLabel);
+            flightKindRow.Children.Add(flightKindLabel);
             this.flightKindFilter = new PickerExtended
             {
                 WidthRequest = fieldWidth,
             };
             PreparePicker(this.flightKindFilter);
-            worldFlightkind.Children.Add(this.flightKindFilter);
-            stack.Children.Add(worldFlightkind);
+            flightKindRow.Children.Add(this.flightKindFilter);
+            stack.Children.Add(flightKindRow);
 
             // company
-            StackLayout worldCompany = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
+            StackLayout companyRow = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
             LabelViewDefault companyLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth,
             };
             PrepareLabel(companyLabel);
             companyLabel.Label.Text = GlobalResources.FilterCompany;
-            worldCompany.Children.Add(companyLabel);
+            companyRow.Children.Add(companyLabel);
             this.companyFilter = new PickerExtended
             {
                 WidthRequest = fieldWidth,
             };
             PreparePicker(this.companyFilter);
-            worldCompany.Children.Add(this.companyFilter);
-            stack.Children.Add(worldCompany);
+            companyRow.Children.Add(this.companyFilter);
+            stack.Children.Add(companyRow);
 
             // date from
-            StackLayout worldDateFrom = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
+            StackLayout dateFromRow = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
             LabelViewDefault dateFromLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth
             };
             PrepareLabel(dateFromLabel);
             dateFromLabel.Label.Text = GlobalResources.FilterDateFrom;
-            worldDateFrom.Children.Add(dateFromLabel);
+            dateFromRow.Children.Add(dateFromLabel);
             this.dateFromFilter = new DatePickerExtended
             {
                 WidthRequest = fieldWidth,
                 Date = this.datefromDefault,
             };
             PrepareDatePicker(this.dateFromFilter, true);
-            worldDateFrom.Children.Add(this.dateFromFilter);
-            stack.Children.Add(worldDateFrom);
+            dateFromRow.Children.Add(this.dateFromFilter);
+            stack.Children.Add(dateFromRow);
 
             // date to
-            StackLayout worldDateTo = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
+            StackLayout dateToRow = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
             LabelViewDefault dateToLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth
             };
             PrepareLabel(dateToLabel);
             dateToLabel.Label.Text = GlobalResources.FilterDateTo;
-            worldDateTo.Children.Add(dateToLabel);
+            dateToRow.Children.Add(dateToLabel);
             this.dateToFilter = new DatePickerExtended
             {
                 WidthRequest = fieldWidth,
                 Date = this.dateToDefault,
             };
             PrepareDatePicker(this.dateToFilter, false);
-            worldDateTo.Children.Add(this.dateToFilter);
-            stack.Children.Add(worldDateTo);
+            dateToRow.Children.Add(this.dateToFilter);
+            stack.Children.Add(dateToRow);
 
             // start location
-            StackLayout worldStartLocation = new StackLayoutDefault { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Fill, };
+            StackLayout startLocationRow = new StackLayoutDefault { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Fill, };
             LabelViewDefault startLocationLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth,
@@ -781,8 +781,8 @@ namespace TaltaTra.Ui
             };
             PrepareLabel(startLocationLabel);
             startLocationLabel.Label.Text = GlobalResources.FIlterStartLocation;
-            worldStartLocation.Children.Add(startLocationLabel);
-            StackLayout worldStartLocationSub = new StackLayoutDefault
+            startLocationRow.Children.Add(startLocationLabel);
+            StackLayout startLocationFields = new StackLayoutDefault
             {
                 Orientation = StackOrientation.Horizontal,
                 WidthRequest = fieldWidth,
@@ -805,21 +805,21 @@ namespace TaltaTra.Ui
             TapGestureRecognizer tgrStartLocation = new TapGestureRecognizer();
             tgrStartLocation.Tapped += (sender, e) => { this.FixMapHeight(); this.mapForStartLocation = true; this.ShowMapPickup(this.startLocationFilter.Text); };
             startLocationPickup.GestureRecognizers.Add(tgrStartLocation);
-            worldStartLocationSub.Children.Add(startLocationPickup);
-            worldStartLocationSub.Children.Add(this.startLocationFilter);
-            worldStartLocation.Children.Add(worldStartLocationSub);
-            stack.Children.Add(worldStartLocation);
+            startLocationFields.Children.Add(startLocationPickup);
+            startLocationFields.Children.Add(this.startLocationFilter);
+            startLocationRow.Children.Add(startLocationFields);
+            stack.Children.Add(startLocationRow);
 
             // end location
-            StackLayout worldEndLocation = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
+            StackLayout endLocationRow = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
             LabelViewDefault endLocationLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth,
             };
             PrepareLabel(endLocationLabel);
             endLocationLabel.Label.Text = GlobalResources.FilterEndLocation;
-            worldEndLocation.Children.Add(endLocationLabel);
-            StackLayout worldEndLocationSub = new StackLayoutDefault
+            endLocationRow.Children.Add(endLocationLabel);
+            StackLayout endLocationFields = new StackLayoutDefault
             {
                 Orientation = StackOrientation.Horizontal,
                 WidthRequest = fieldWidth,
@@ -840,23 +840,23 @@ namespace TaltaTra.Ui
             TapGestureRecognizer tgrEndLocation = new TapGestureRecognizer();
             tgrEndLocation.Tapped += (sender, e) => { this.FixMapHeight(); this.mapForStartLocation = false; this.ShowMapPickup(this.endLocationFilter.Text); };
             endLocationPickup.GestureRecognizers.Add(tgrEndLocation);
-            worldEndLocationSub.Children.Add(endLocationPickup);
-            worldEndLocationSub.Children.Add(this.endLocationFilter);
-            worldEndLocation.Children.Add(worldEndLocationSub);
-            stack.Children.Add(worldEndLocation);
+            endLocationFields.Children.Add(endLocationPickup);
+            endLocationFields.Children.Add(this.endLocationFilter);
+            endLocationRow.Children.Add(endLocationFields);
+            stack.Children.Add(endLocationRow);
 
             // flight identifier
-            StackLayout worldFlightIdentifier = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
+            StackLayout flightCodeRow = new StackLayoutDefault { Orientation = StackOrientation.Horizontal };
             LabelViewDefault flightCodeLabel = new LabelViewDefault
             {
                 WidthRequest = labelWidth
             };
             PrepareLabel(flightCodeLabel);
             flightCodeLabel.Label.Text = GlobalResources.FilterFlightCode;
-            worldFlightIdentifier.Children.Add(flightCodeLabel);
+            flightCodeRow.Children.Add(flightCodeLabel);
             this.identifierFilter = new EntryDefaultBrandColor { WidthRequest = fieldWidth };
-            worldFlightIdentifier.Children.Add(this.identifierFilter);
-            stack.Children.Add(worldFlightIdentifier);
+            flightCodeRow.Children.Add(this.identifierFilter);
+            stack.Children.Add(flightCodeRow);
         }
 
         /// <summary>
