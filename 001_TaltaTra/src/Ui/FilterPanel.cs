@@ -137,7 +137,7 @@ namespace TaltaTra.Ui
         /// <summary>
         /// The date from default
         /// </summary>
-        private DateTime datefromDefault;
+        private DateTime dateFromDefault;
 
         /// <summary>
         /// The date to default
@@ -203,7 +203,7 @@ namespace TaltaTra.Ui
         public Layout PrepareFilterPanel(bool openCloseAtTheTop, bool noOpenClose)
         {
             this.noOpenClose = noOpenClose;
-            this.datefromDefault = DateTime.Now.Date;
+            this.dateFromDefault = DateTime.Now.Date;
             this.dateToDefault = DateTime.Now.Date.AddYears(1);
             // Device pixels divided by density gives layout units. The grid takes the full width
             // only when there is no open/close tab; otherwise it starts collapsed to the tab
@@ -748,7 +748,7 @@ namespace TaltaTra.Ui
             this.dateFromFilter = new DatePickerExtended
             {
                 WidthRequest = fieldWidth,
-                Date = this.datefromDefault,
+                Date = this.dateFromDefault,
             };
             PrepareDatePicker(this.dateFromFilter, true);
             dateFromRow.Children.Add(this.dateFromFilter);
@@ -862,13 +862,13 @@ namespace TaltaTra.Ui
         /// <summary>
         /// Shows the map pickup
         /// </summary>
-        /// <param name="currentPostion">The current position</param>
-        private void ShowMapPickup(string currentPostion)
+        /// <param name="currentPosition">The current position</param>
+        private void ShowMapPickup(string currentPosition)
         {
             // A field holding exactly three values, latitude, longitude and radius, reopens the
             // map there. Anything else, empty text included, falls back to the default center and
             // a 10 km radius.
-            var center = Settings.DecodeMapPositionWithRadius(currentPostion);
+            var center = Settings.DecodeMapPositionWithRadius(currentPosition);
             if (center != null && center.Count == 3)
             {
                 this.initialCenter.X = center[0];
@@ -914,7 +914,7 @@ namespace TaltaTra.Ui
             this.aircraftKindFilter.SelectedIndex = 0;
             this.flightKindFilter.SelectedIndex = 0;
             this.companyFilter.SelectedIndex = 0;
-            this.dateFromFilter.Date = this.datefromDefault;
+            this.dateFromFilter.Date = this.dateFromDefault;
             this.dateToFilter.Date = this.dateToDefault;
             this.startLocationFilter.Text = string.Empty;
             this.endLocationFilter.Text = string.Empty;
@@ -952,7 +952,7 @@ namespace TaltaTra.Ui
             // A date equal to its default is stored as null, so an untouched date does not count
             // as a defined filter. The defaults are taken once in PrepareFilterPanel, so a panel
             // kept open past midnight still compares against the earlier day.
-            Settings.FilterDateFrom = this.dateFromFilter.Date == this.datefromDefault ? null : new DateTime?(this.dateFromFilter.Date);
+            Settings.FilterDateFrom = this.dateFromFilter.Date == this.dateFromDefault ? null : new DateTime?(this.dateFromFilter.Date);
             Settings.FilterDateTo = this.dateToFilter.Date == this.dateToDefault ? null : new DateTime?(this.dateToFilter.Date);
             // Empty text is stored as null rather than an empty string, so a cleared field and an
             // unset one persist the same way.
@@ -1008,24 +1008,24 @@ namespace TaltaTra.Ui
             // invariant culture. This is the same format ApplyMapClicked sends with
             // "RetrieveLocation", so the two must stay identical. The start field is checked first
             // and wins when both fields hold the same position.
-            var encoded = Settings.DecodeMapPositionWithRadius(this.startLocationFilter.Text);
-            if (encoded.Count >= 3)
+            var decoded = Settings.DecodeMapPositionWithRadius(this.startLocationFilter.Text);
+            if (decoded.Count >= 3)
             { 
                 // A field that was edited after the request no longer matches, so a late answer is
                 // dropped instead of overwriting the new value.
-                if (string.Format(CultureInfo.InvariantCulture, "{0},{1}", encoded[0], encoded[1]) == locationResult.RequestedPosition)
+                if (string.Format(CultureInfo.InvariantCulture, "{0},{1}", decoded[0], decoded[1]) == locationResult.RequestedPosition)
                 {
-                    this.startLocationFilter.Text = Settings.EncodeMapPositionWithRadiusAndCity(locationResult.City, encoded[0], encoded[1], encoded[2]);
+                    this.startLocationFilter.Text = Settings.EncodeMapPositionWithRadiusAndCity(locationResult.City, decoded[0], decoded[1], decoded[2]);
                     return;
                 }
             }
 
-            encoded = Settings.DecodeMapPositionWithRadius(this.endLocationFilter.Text);
-            if (encoded.Count >= 3)
+            decoded = Settings.DecodeMapPositionWithRadius(this.endLocationFilter.Text);
+            if (decoded.Count >= 3)
             {
-                if (string.Format(CultureInfo.InvariantCulture, "{0},{1}", encoded[0], encoded[1]) == locationResult.RequestedPosition)
+                if (string.Format(CultureInfo.InvariantCulture, "{0},{1}", decoded[0], decoded[1]) == locationResult.RequestedPosition)
                 {
-                    this.endLocationFilter.Text = Settings.EncodeMapPositionWithRadiusAndCity(locationResult.City, encoded[0], encoded[1], encoded[2]);
+                    this.endLocationFilter.Text = Settings.EncodeMapPositionWithRadiusAndCity(locationResult.City, decoded[0], decoded[1], decoded[2]);
                 }
             }
         }
