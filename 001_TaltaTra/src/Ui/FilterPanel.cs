@@ -264,7 +264,7 @@ namespace TaltaTra.Ui
             };
             // The fields are sized for the fully opened width: screen width minus the 10-unit open
             // gap minus the stack's own padding. For 360 units that gives 360 - 10 - 2 - 2 = 346.
-            this.AddFilters(fs, (UiHelper.DeviceWidth / UiHelper.Density - 10 - fs.Padding.Left - fs.Padding.Right));
+            this.AddFilters(fs, (UiHelper.DeviceWidth / UiHelper.Density - EmptyPaddingSpace - fs.Padding.Left - fs.Padding.Right));
             ScrollView scroll = new ScrollView()
             {
                 Content = fs,
