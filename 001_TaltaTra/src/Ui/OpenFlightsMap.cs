@@ -52,13 +52,13 @@ namespace TaltaTra.Ui
             {
                 // The previous selection is kept so its end marker and path can be removed before
                 // the new one is drawn.
-                var lastFlightDetail2 = lastFlightDetail;
+                var previousFlightDetail = lastFlightDetail;
 
                 // Marker identifiers carry a two-character prefix ("T-" for start markers, "L-"
                 // for the selected flight's end marker), so the first two characters are cut off
                 // before matching against a flight identifier. An identifier shorter than two
                 // characters throws here.
-                lastFlightDetail = items.FirstOrDefault(i => i.Identifier == (e.Identifier).Substring(2));
+                lastFlightDetail = items.FirstOrDefault(i => i.Identifier == e.Identifier.Substring(2));
 
                 flightInformation.BindingContext = lastFlightDetail;
                 
@@ -67,7 +67,7 @@ namespace TaltaTra.Ui
                 if (lastFlightDetail != null)
                 {
                     nearFlightDetails = PrepareNearFlights(lastFlightDetail);
-                    DisplayFlightInformation(e.Identifier, lastFlightDetail2);
+                    DisplayFlightInformation(e.Identifier, previousFlightDetail);
                 }
             };
 
@@ -280,8 +280,8 @@ namespace TaltaTra.Ui
 
             if (flightId > 0)
             {
-                Page navigation = new OneFlight(flightId);
-                await NavigationState.NavigationPage.Navigation.PushAsync(navigation);
+                Page page = new OneFlight(flightId);
+                await NavigationState.NavigationPage.Navigation.PushAsync(page);
             }
         }
 
@@ -381,9 +381,9 @@ namespace TaltaTra.Ui
 
             items.Clear();
 
-            foreach (var continer in flights)
+            foreach (var flight in flights)
             {
-                items.Add(continer);
+                items.Add(flight);
             }
 
             itemsAreLoaded = true;
@@ -497,8 +497,8 @@ namespace TaltaTra.Ui
                 if (MainPageCommon.FilterCriterias == null)
                 {
                     pageBase.ShowWaiting();
-                    var callerWaiting2 = new CallerWaiting(CallKind.FiltersCriteria, UiHelper.LanguageForApiCall, true);
-                    pageBase.EnqueueCaller(callerWaiting2);
+                    var criteriaCaller = new CallerWaiting(CallKind.FiltersCriteria, UiHelper.LanguageForApiCall, true);
+                    pageBase.EnqueueCaller(criteriaCaller);
                 }
                 else
                 {
