@@ -61,9 +61,9 @@ namespace TaltaTra.Ui {
 
       StackLayout flightStack = new StackLayoutDefault { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, Orientation = StackOrientation.Vertical, IsClippedToBounds = true };
 
-      this.bookFlight = new ButtonViewDefault { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.FillAndExpand, HeightRequest = (double)(60), Padding = new Thickness(10, 5) };
+      this.bookFlight = new ButtonViewDefault { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.FillAndExpand, HeightRequest = 60, Padding = new Thickness(10, 5) };
       this.bookFlight.Button.VerticalOptions = LayoutOptions.Center;
-      this.bookFlight.Button.HeightRequest = (double)(45);
+      this.bookFlight.Button.HeightRequest = 45;
       this.bookFlight.Button.Text = GlobalResources.BookFlightAction;
 
       this.map = new MapExtended { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.Fill };
@@ -76,7 +76,7 @@ namespace TaltaTra.Ui {
       this.flightInformationPanel = this.PrepareFlightInformationPanel();
       this.flightInformationPanel.HorizontalOptions = LayoutOptions.FillAndExpand;
       this.flightInformationPanel.VerticalOptions = LayoutOptions.Start;
-      this.flightInformationPanel.HeightRequest = (double)250;
+      this.flightInformationPanel.HeightRequest = 250;
       // Each panel starts with an empty container so its bindings resolve to empty values until
       // LoadFlight swaps in the real detail.
       this.flightInformationPanel.BindingContext = new FlightDetailContainer();
@@ -136,7 +136,7 @@ namespace TaltaTra.Ui {
 
       // Limits start at 1 to 2. LoadFlight widens the maximum to the available seats once the
       // detail arrives.
-      this.stepper = new Stepper { VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.StartAndExpand, Minimum = (double)(1), Maximum = (double)(2), Increment = (double)(1), Value = (double)(1) };
+      this.stepper = new Stepper { VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.StartAndExpand, Minimum = 1, Maximum = 2, Increment = 1, Value = 1 };
       this.stepper.ValueChanged += this.OnStepperValueChanged;
       this.stepperValue = new LabelViewDefault { HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Center };
       // The label is filled once here because ValueChanged does not fire for the initial value.
@@ -279,7 +279,7 @@ namespace TaltaTra.Ui {
 
       // Aircraft Image
       var aircraftPictureUrl = new CachedImageViewDefault { Padding = new Thickness(0) };
-      aircraftPictureUrl.Image.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, "AircraftImageForList");
+      aircraftPictureUrl.Image.SetBinding(CachedImage.SourceProperty, "AircraftImageForList");
       infoPanel.Children.Add(aircraftPictureUrl, 0, 2, 1, 3);
 
       // Aircraft Identifier
@@ -354,7 +354,7 @@ namespace TaltaTra.Ui {
       takeOffLabel.Label.FontAttributes = FontAttributes.Bold;
       takeOffLabel.Label.SetBinding(Label.TextProperty, "StartFormatted");
       // Hidden until LoadFlight finds detail text for the take-off location.
-      this.takeOffDetail = new ImageViewDefault { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.End, WidthRequest = (double)20, HeightRequest = (double)20, Padding = 2, IsVisible = false };
+      this.takeOffDetail = new ImageViewDefault { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.End, WidthRequest = 20, HeightRequest = 20, Padding = 2, IsVisible = false };
       this.takeOffDetail.Image.Source = PlatformHelper.Picture("info_black");
       var tapGestureRecognizerTakeOffDetail = new TapGestureRecognizer();
       tapGestureRecognizerTakeOffDetail.Tapped += this.TakeOffDetailClicked;
@@ -391,7 +391,7 @@ namespace TaltaTra.Ui {
       landingLabel.Label.VerticalTextAlignment = TextAlignment.Center;
       landingLabel.Label.FontAttributes = FontAttributes.Bold;
       landingLabel.Label.SetBinding(Label.TextProperty, "EndFormatted");
-      this.landingDetail = new ImageViewDefault { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.End, WidthRequest = (double)20, HeightRequest = (double)20, Padding = 2, IsVisible = false };
+      this.landingDetail = new ImageViewDefault { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.End, WidthRequest = 20, HeightRequest = 20, Padding = 2, IsVisible = false };
       this.landingDetail.Image.Source = PlatformHelper.Picture("info_black");
       var tapGestureRecognizerLandingDetail = new TapGestureRecognizer();
       tapGestureRecognizerLandingDetail.Tapped += this.LandingDetailClicked;
@@ -444,7 +444,7 @@ namespace TaltaTra.Ui {
       descriptionLabel.Label.VerticalTextAlignment = TextAlignment.End;
       descriptionLabel.Label.Text = GlobalResources.LabelFlightDescription;
 
-      this.descriptionDetail = new ImageViewDefault { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.End, WidthRequest = (double)20, HeightRequest = (double)20, Padding = 2 };
+      this.descriptionDetail = new ImageViewDefault { VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.End, WidthRequest = 20, HeightRequest = 20, Padding = 2 };
       this.descriptionDetail.Image.Source = PlatformHelper.Picture("info_black");
       var tapGestureRecognizerDescriptionDetail = new TapGestureRecognizer();
       tapGestureRecognizerDescriptionDetail.Tapped += this.DescriptionClicked;
@@ -471,7 +471,7 @@ namespace TaltaTra.Ui {
       infoPanel.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(100, GridUnitType.Star) });
 
       // Picture URL
-      var pictureUrl = new CircleImageUrlViewDefault { Padding = new Thickness(0), WidthRequest = (double)100, HeightRequest = (double)100, IsClippedToBounds = true };
+      var pictureUrl = new CircleImageUrlViewDefault { Padding = new Thickness(0), WidthRequest = 100, HeightRequest = 100, IsClippedToBounds = true };
       pictureUrl.Image.BorderColor = Color.White;
       pictureUrl.Image.BorderThickness = 0;
       // The inner image is given the same size as its 100-unit container so the circle crop is not
@@ -487,7 +487,7 @@ namespace TaltaTra.Ui {
 
       // Name
       var nameLabel = new LabelExtendedViewDefault(2) { Padding = UiConstants.SmallTextPadding, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
-      nameLabel.Label.FontSize = (double)(UiConstants.DefaultSmallTextSize + 10);
+      nameLabel.Label.FontSize = UiConstants.DefaultSmallTextSize + 10;
       nameLabel.Label.TextColor = Color.White;
       nameLabel.Label.HorizontalTextAlignment = TextAlignment.Center;
       nameLabel.Label.VerticalTextAlignment = TextAlignment.End;
@@ -499,7 +499,7 @@ namespace TaltaTra.Ui {
 
       // License
       LabelViewDefault informationLabel = new LabelViewDefault { Padding = UiConstants.SmallTextPadding };
-      informationLabel.Label.FontSize = (double)(UiConstants.DefaultSmallTextSize + 5);
+      informationLabel.Label.FontSize = UiConstants.DefaultSmallTextSize + 5;
       informationLabel.Label.TextColor = Color.White;
       informationLabel.Label.HorizontalTextAlignment = TextAlignment.Center;
       informationLabel.Label.VerticalTextAlignment = TextAlignment.Start;
@@ -521,7 +521,7 @@ namespace TaltaTra.Ui {
       infoPanel.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(100, GridUnitType.Star) });
 
       // Picture URL
-      var pictureUrl = new CachedImageViewDefault { Padding = new Thickness(3), WidthRequest = (double)100, HeightRequest = (double)100, IsClippedToBounds = true };
+      var pictureUrl = new CachedImageViewDefault { Padding = new Thickness(3), WidthRequest = 100, HeightRequest = 100, IsClippedToBounds = true };
       pictureUrl.Image.HeightRequest = pictureUrl.HeightRequest;
       pictureUrl.Image.WidthRequest = pictureUrl.WidthRequest;
       pictureUrl.Image.Aspect = Aspect.AspectFit;
@@ -533,7 +533,7 @@ namespace TaltaTra.Ui {
 
       // Name
       var nameLabel = new LabelExtendedViewDefault(2) { Padding = UiConstants.SmallTextPadding, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
-      nameLabel.Label.FontSize = (double)(UiConstants.DefaultSmallTextSize + 5);
+      nameLabel.Label.FontSize = UiConstants.DefaultSmallTextSize + 5;
       nameLabel.Label.TextColor = Color.White;
       nameLabel.Label.HorizontalTextAlignment = TextAlignment.Center;
       nameLabel.Label.VerticalTextAlignment = TextAlignment.Center;
@@ -662,12 +662,12 @@ namespace TaltaTra.Ui {
       // seat can be requested. Maximum is kept at 2 rather than 1 because a Xamarin.Forms Stepper
       // requires Maximum to be greater than Minimum.
       if (this.flightDetail.AvailableSeats <= 1) {
-        this.stepper.Maximum = (double)(2);
+        this.stepper.Maximum = 2;
         this.stepper.IsEnabled = false;
       } else {
         // With more than one seat available, the user can pick from 1 up to the available seat
         // count, for example 1 to 4 when AvailableSeats is 4.
-        this.stepper.Maximum = (double)(this.flightDetail.AvailableSeats);
+        this.stepper.Maximum = this.flightDetail.AvailableSeats;
       }
     }
 
