@@ -257,12 +257,12 @@ namespace TaltaTra.Ui {
       infoPanel.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Absolute) });
       infoPanel.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(70, GridUnitType.Star) });
       infoPanel.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30, GridUnitType.Star) });
-      LabelViewDefault minPriceLabel = new LabelViewDefault { Padding = UiConstants.SmallTextPadding };
-      minPriceLabel.Label.FontSize = UiConstants.DefaultLabelTextSize;
-      minPriceLabel.Label.TextColor = UiConstants.DefaultLabelTextColor;
-      minPriceLabel.Label.HorizontalTextAlignment = TextAlignment.End;
-      minPriceLabel.Label.VerticalTextAlignment = TextAlignment.End;
-      minPriceLabel.Label.Text = GlobalResources.LabelPriceBySeat;
+      LabelViewDefault priceBySeatLabel = new LabelViewDefault { Padding = UiConstants.SmallTextPadding };
+      priceBySeatLabel.Label.FontSize = UiConstants.DefaultLabelTextSize;
+      priceBySeatLabel.Label.TextColor = UiConstants.DefaultLabelTextColor;
+      priceBySeatLabel.Label.HorizontalTextAlignment = TextAlignment.End;
+      priceBySeatLabel.Label.VerticalTextAlignment = TextAlignment.End;
+      priceBySeatLabel.Label.Text = GlobalResources.LabelPriceBySeat;
       LabelViewDefault priceLabel = new LabelViewDefault { Padding = UiConstants.SmallTextPadding };
       priceLabel.Label.FontSize = UiConstants.DefaultSmallTextSize;
       priceLabel.Label.TextColor = UiConstants.DefaultListItemTextColor;
@@ -272,7 +272,7 @@ namespace TaltaTra.Ui {
       priceLabel.Label.SetBinding(Label.TextProperty, "PriceText");
 
       StackLayoutDefault stackLabelPrice = new StackLayoutDefault { HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Center, Orientation = StackOrientation.Horizontal };
-      stackLabelPrice.Children.Add(minPriceLabel);
+      stackLabelPrice.Children.Add(priceBySeatLabel);
       stackLabelPrice.Children.Add(priceLabel);
       // The price row spans all four columns at the top.
       infoPanel.Children.Add(stackLabelPrice, 0, 4, 0, 1);
