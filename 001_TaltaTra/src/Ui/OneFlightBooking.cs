@@ -106,7 +106,7 @@ namespace TaltaTra.Ui
             BackgroundColor = UiConstants.DefaultBackgroundColor;
             pageBase = new PageBase(this, true);
 
-            StackLayout header1 = new StackLayoutDefault()
+            StackLayout flightStack = new StackLayoutDefault()
             {
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -159,13 +159,13 @@ namespace TaltaTra.Ui
             // bottom panel is shown, so it must stay equal to the pilot panel's height.
             map.HeightRequest = (UiHelper.DeviceHeight / UiHelper.Density) - flightCompanyPanel.HeightRequest - flightInformationPanel.HeightRequest;
 
-            header1.Children.Add(flightInformationPanel);
-            header1.Children.Add(map);
-            header1.Children.Add(flightPilotPanel);
-            header1.Children.Add(flightCompanyPanel);
+            flightStack.Children.Add(flightInformationPanel);
+            flightStack.Children.Add(map);
+            flightStack.Children.Add(flightPilotPanel);
+            flightStack.Children.Add(flightCompanyPanel);
             // The detail is always null at construction, so the panel is prepared in its
             // not-yet-loaded state.
-            Content = pageBase.PreparePanel(header1, flightBookingDetail == null);
+            Content = pageBase.PreparePanel(flightStack, flightBookingDetail == null);
             DisplayToolbars();
         }
 
