@@ -673,20 +673,20 @@ namespace TaltaTra.Ui
                 mapIsInitialized = true;
                 // The take-off and landing points form a bounding box. Its centre becomes the map
                 // centre, and its width and height choose the zoom level.
-                double lowerLattitude = Math.Min(flightBookingDetail.FlightDetail.StartLocation.Latitude, flightBookingDetail.FlightDetail.EndLocation.Latitude);
+                double lowerLatitude = Math.Min(flightBookingDetail.FlightDetail.StartLocation.Latitude, flightBookingDetail.FlightDetail.EndLocation.Latitude);
                 double lowerLongitude = Math.Min(flightBookingDetail.FlightDetail.StartLocation.Longitude, flightBookingDetail.FlightDetail.EndLocation.Longitude);
-                double upperLattitude = Math.Max(flightBookingDetail.FlightDetail.StartLocation.Latitude, flightBookingDetail.FlightDetail.EndLocation.Latitude);
+                double upperLatitude = Math.Max(flightBookingDetail.FlightDetail.StartLocation.Latitude, flightBookingDetail.FlightDetail.EndLocation.Latitude);
                 double upperLongitude = Math.Max(flightBookingDetail.FlightDetail.StartLocation.Longitude, flightBookingDetail.FlightDetail.EndLocation.Longitude);
 
                 // This is the midpoint of the box. For example, latitudes 46.0 and 46.4 give 46.0
                 // + 0.4 / 2 = 46.2. When both points are the same, the spans are zero and the
                 // centre is that point.
-                double lat = lowerLattitude + (upperLattitude - lowerLattitude) / 2;
+                double lat = lowerLatitude + (upperLatitude - lowerLatitude) / 2;
                 double longe = lowerLongitude + (upperLongitude - lowerLongitude) / 2;
 
                 // The longitude span is passed first and the latitude span second. This order must
                 // match the parameters of ZoomLevelForZone.
-                MapStateEventArgs mapStateEventArgs = new MapStateEventArgs(lat, longe, LogicHelper.ZoomLevelForZone(upperLongitude - lowerLongitude, upperLattitude - lowerLattitude));
+                MapStateEventArgs mapStateEventArgs = new MapStateEventArgs(lat, longe, LogicHelper.ZoomLevelForZone(upperLongitude - lowerLongitude, upperLatitude - lowerLatitude));
                 map.MapState(mapStateEventArgs);
             }
         }
