@@ -99,7 +99,7 @@ namespace TaltaTra.Ui
 		/// </summary>
 		object apiCallerLocker = new object();
 
-		int apiLockerCreated;
+		int apiCallerCreated;
 
 		/// <summary>
 		/// Called when page is appearing
@@ -108,9 +108,9 @@ namespace TaltaTra.Ui
 		{
 			lock (apiCallerLocker) 
 			{
-				if (Interlocked.Exchange(ref apiLockerCreated, 1) == 0) 
+				if (Interlocked.Exchange(ref apiCallerCreated, 1) == 0) 
 				{
-					apiCaller = new ApiCallerQueueManager (this as IApiCallerDone);
+					apiCaller = new ApiCallerQueueManager (this);
 					apiCaller.Resume();
 				}
 			}
@@ -123,7 +123,7 @@ namespace TaltaTra.Ui
 		{
 			lock (apiCallerLocker) 
 			{
-				if (Interlocked.Exchange(ref apiLockerCreated, 0) == 1) 
+				if (Interlocked.Exchange(ref apiCallerCreated, 0) == 1) 
 				{
 					apiCaller.Stop ();
 					apiCaller = null;
@@ -258,37 +258,37 @@ namespace TaltaTra.Ui
 		#region IApiCallerDone implementation
         public void TaskDone (CallerWaiting callerWaiting, object result, Exception raisedException)
 		{
-			Page theC;
-			page.TryGetTarget(out theC);
-			Helper.ExceptionManager.ManageCallResult (theC, this as PageBase, apiCaller, callerWaiting, result, raisedException);
+			Page containingPage;
+			page.TryGetTarget(out containingPage);
+			Helper.ExceptionManager.ManageCallResult (containingPage, this, apiCaller, callerWaiting, result, raisedException);
 		}
 
         public void CallInvalidResult (CallerWaiting callerWaiting, object result)
 		{
-			Page theC;
-			page.TryGetTarget(out theC);
-			if (null != theC)
+			Page containingPage;
+			page.TryGetTarget(out containingPage);
+			if (null != containingPage)
 			{
-   			    if (theC is IApiCallerDone)
-				    ((IApiCallerDone) theC).CallInvalidResult(callerWaiting, result);
+   			    if (containingPage is IApiCallerDone)
+				    ((IApiCallerDone) containingPage).CallInvalidResult(callerWaiting, result);
 			}
 		}
 
         public void CallResultOk (CallerWaiting callerWaiting, object result)
 		{
-			Page theC;
-			page.TryGetTarget(out theC);
-			if (null != theC)
+			Page containingPage;
+			page.TryGetTarget(out containingPage);
+			if (null != containingPage)
 			{
-			    ((IApiCallerDone)theC).CallResultOk(callerWaiting, result);
+			    ((IApiCallerDone)containingPage).CallResultOk(callerWaiting, result);
 			}
 		}
 	    public Uri AlternativeWebpage (CallerWaiting callerWaiting)
 	    {
-			Page theC;
-			page.TryGetTarget(out theC);
-			if (null != theC)
-			    return ((IApiCallerDone)theC).AlternativeWebpage(callerWaiting);
+			Page containingPage;
+			page.TryGetTarget(out containingPage);
+			if (null != containingPage)
+			    return ((IApiCallerDone)containingPage).AlternativeWebpage(callerWaiting);
 		    return null;
 	    }
 		#endregion IApiCallerDone implementation
