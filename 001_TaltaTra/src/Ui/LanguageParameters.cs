@@ -52,9 +52,9 @@ namespace TaltaTra.Ui
 			languages.TextSize = 20;
 
 			// Regroupement des masques de saisie
-			ContentView layoutSituation = new ContentView ();
-			layoutSituation.Content = languages;
-			layoutSituation.Padding = new Thickness (10);
+			ContentView layoutLanguages = new ContentView ();
+			layoutLanguages.Content = languages;
+			layoutLanguages.Padding = new Thickness (10);
 			
 			// Device Id
 			IDeviceHook deviceHook = DependencyService.Get<IDeviceHook> () ;
@@ -68,7 +68,7 @@ namespace TaltaTra.Ui
 			stackLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
 			stackLayout.VerticalOptions = LayoutOptions.StartAndExpand;
 			stackLayout.Children.Add (label);
-			stackLayout.Children.Add (layoutSituation);
+			stackLayout.Children.Add (layoutLanguages);
 			stackLayout.Children.Add (versionApplication);
 			
 			// Correspondance visuelle du contenu avec la page
@@ -90,8 +90,8 @@ namespace TaltaTra.Ui
 			return new TapGestureRecognizer () {
 				Command = new Command (async () => {
 					// Popup de l'identifiant de l'appareil
-					string val = Helpers.Settings.DeviceId ;
-					await PlatformHelper.DisplayAlert (this, GlobalResources.PhoneIdTitle, val, GlobalResources.Ok) ;
+					string phoneId = Helpers.Settings.DeviceId ;
+					await PlatformHelper.DisplayAlert (this, GlobalResources.PhoneIdTitle, phoneId, GlobalResources.Ok) ;
 				}),
 				NumberOfTapsRequired = Device.OnPlatform<int> (2, 2, 2)
 			} ;
