@@ -47,12 +47,12 @@ namespace TaltaTra.Ui
 		    Master = menuPage;
 		    
 			// Tancem res pendent
-		    var oldP = NavigationState.DetailPage;
+		    var oldDetailPage = NavigationState.DetailPage;
 		    // A previous detail page left in NavigationState is cleaned up before it is replaced,
 		    // so it stops reacting to shared messages.
-		    if (oldP != null)
+		    if (oldDetailPage != null)
 		    {
-		    	oldP.CleanUp();
+		    	oldDetailPage.CleanUp();
 		    	NavigationState.DetailPage = null;
 		    }
 		    
