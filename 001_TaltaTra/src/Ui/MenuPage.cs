@@ -42,9 +42,9 @@ namespace TaltaTra.Ui
 
             pageBase = new PageBase(this, true);
 
-            // Only iOS gets a menu icon; on the other platforms the cast receives null and the
-            // page has no icon.
-            this.Icon = (FileImageSource)Device.OnPlatform<string>("menu_icon", null, null);
+            // Only iOS gets a menu icon; on the other platforms the conversion receives null and
+            // the page has no icon.
+            this.Icon = Device.OnPlatform<string>("menu_icon", null, null);
 
             menuList = new TaltaTra.Ui.Default.ListViewDefault()
             {
