@@ -62,8 +62,6 @@ namespace TaltaTra.Ui
 			base.OnBindingContextChanged();
 			this.detailEntry = this.BindingContext as DetailEntry;
 
-			Xamarin.Forms.View viewToReturn = null;
-
 			OpenFlightsMap openFlightsMap = this.carouselPage as OpenFlightsMap;
 			if (openFlightsMap != null)
 			{
@@ -119,8 +117,7 @@ namespace TaltaTra.Ui
 			}
 			NavigationState.CurrentCarouselPage = this.carouselPage;
 
-			viewToReturn = this.carouselPage.Content;
-			this.Content = viewToReturn;
+			this.Content = this.carouselPage.Content;
 
 			this.SetBinding(Page.TitleProperty, "Title");
 		}
