@@ -101,7 +101,7 @@ namespace TaltaTra.Ui
 				VerticalOptions = LayoutOptions.Start,
 				HorizontalOptions = LayoutOptions.FillAndExpand
 			};
-			this.forgotPassword.Label.FontSize = 14;
+			this.forgotPassword.Label.FontSize = UiConstants.SmallTextSize;
 			this.forgotPassword.Label.TextColor = UiConstants.ActionLabelTextColor;
 			this.forgotPassword.Label.Text = GlobalResources.ForgotPasswordAction;
 			TapGestureRecognizer forgotPasswordTap = new TapGestureRecognizer();
@@ -171,7 +171,7 @@ namespace TaltaTra.Ui
 			accountContainer.Language = Ui.Helper.Languages.CultureForLanguage(Settings.CurrentLanguage).TwoLetterISOLanguageName;
 			if (Settings.AuthenticationKindNow == AuthenticationKind.Facebook)
 			{
-				accountContainer.ExternalAuthorizationKind = 1; //FACEBOOK
+				accountContainer.ExternalAuthorizationKind = (int)AuthenticationKind.Facebook;
 				accountContainer.ExternalAuthorizationKey = Settings.AuthenticationKeyNow;
 				accountContainer.Email = Settings.AuthenticationEmailNow;
 				accountContainer.Password = TaltaTra.Common.CommonHelper.MD5Hash(accountContainer.Email + accountContainer.ExternalAuthorizationKey
@@ -179,7 +179,7 @@ namespace TaltaTra.Ui
 			}
 			else
 			{
-				accountContainer.ExternalAuthorizationKind = 0; //UsernameAndPassword
+				accountContainer.ExternalAuthorizationKind = (int)AuthenticationKind.UserAndPassword;
 				accountContainer.Email = this.emailEditor.Text;
 				accountContainer.Password = this.passwordEditor.Text;
 			}

@@ -216,13 +216,13 @@ namespace TaltaTra.Ui
 			account.Email = Settings.AuthenticationEmailNow;
 			if (Settings.AuthenticationKindNow == AuthenticationKind.Facebook)
 			{
-				account.ExternalAuthorizationKind = 1;
+				account.ExternalAuthorizationKind = (int)AuthenticationKind.Facebook;
 				account.ExternalAuthorizationKey = Settings.AuthenticationKeyNow;
 				account.Password = CommonHelper.MD5Hash(account.Email + account.ExternalAuthorizationKey + LogicConstants.HashPrivateKey);
 			}
 			else
 			{
-				account.ExternalAuthorizationKind = 0;
+				account.ExternalAuthorizationKind = (int)AuthenticationKind.Mail;
 				account.Password = Settings.AuthenticationPasswordNow;
 			}
 
