@@ -115,13 +115,13 @@ namespace TaltaTra.Ui
 			grid.Children.Add(availableSeats, 3, 0);
 
 
-            takeOffimageView = new ImageViewDefault
+            takeOffImageView = new ImageViewDefault
             {
                 Padding = new Thickness(2),
             };
-            takeOffimageView.Image.Aspect = Aspect.AspectFit;
-            takeOffimageView.Image.SetBinding(Image.SourceProperty, new Binding("ImageForTakeOff"));
-            grid.Children.Add(takeOffimageView, 1, 1);
+            takeOffImageView.Image.Aspect = Aspect.AspectFit;
+            takeOffImageView.Image.SetBinding(Image.SourceProperty, new Binding("ImageForTakeOff"));
+            grid.Children.Add(takeOffImageView, 1, 1);
 
             var TakeOffTimeLabel = new LabelViewDefault
             {
@@ -190,7 +190,7 @@ namespace TaltaTra.Ui
 
 
         CachedImageViewDefault image;
-		ImageViewDefault takeOffimageView;
+		ImageViewDefault takeOffImageView;
         ImageViewDefault landingImageView;
 
 
@@ -236,11 +236,11 @@ namespace TaltaTra.Ui
                             image.Image = null;
                         }
 
-						if (takeOffimageView != null && takeOffimageView.Image != null)
+						if (takeOffImageView != null && takeOffImageView.Image != null)
 						{
-							takeOffimageView.Image.RemoveBinding(Image.SourceProperty);
-							takeOffimageView.Image.Source = null;
-							takeOffimageView.Image = null;
+							takeOffImageView.Image.RemoveBinding(Image.SourceProperty);
+							takeOffImageView.Image.Source = null;
+							takeOffImageView.Image = null;
 						}
 
 						if (landingImageView != null && landingImageView.Image != null)

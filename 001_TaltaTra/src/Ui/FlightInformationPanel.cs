@@ -27,7 +27,7 @@ namespace TaltaTra.Ui
 		private static int textHeight = Device.OnPlatform<int> (50, 50, 60);
 
 		private Ui.Default.CachedImageViewDefault image;
-		private Ui.Default.ImageViewDefault takeOffimageView;
+		private Ui.Default.ImageViewDefault takeOffImageView;
 		private Ui.Default.ImageViewDefault landingImageView;
 
 		private Button previousFlight;
@@ -113,12 +113,12 @@ namespace TaltaTra.Ui
 			// line.
 			Children.Add (image, 0, 1, 1, 4);
 
-			takeOffimageView = new Ui.Default.ImageViewDefault (){ Padding = new Thickness (2) };
-			takeOffimageView.Image.Aspect = Aspect.AspectFit;
-			takeOffimageView.Image.SetBinding (Image.SourceProperty, "ImageForTakeOff");
+			takeOffImageView = new Ui.Default.ImageViewDefault (){ Padding = new Thickness (2) };
+			takeOffImageView.Image.Aspect = Aspect.AspectFit;
+			takeOffImageView.Image.SetBinding (Image.SourceProperty, "ImageForTakeOff");
 			// The take-off icon sits in the narrow column on row 1, in line with the departure
 			// text. The landing icon does the same on row 2.
-			Children.Add (takeOffimageView, 1, 1);
+			Children.Add (takeOffImageView, 1, 1);
 
 			Ui.Default.LabelViewDefault nameFlightsLabel = new Ui.Default.LabelViewDefault () { HeightRequest = textHeight, Padding = UiConstants.SmallTextPadding } ;
 			nameFlightsLabel.Label.FontSize = UiConstants.DefaultListItemTextSize;
@@ -212,10 +212,10 @@ namespace TaltaTra.Ui
 				image.Image.Source = null;
 				image.Image = null;
 			}
-			if (takeOffimageView != null) {
-				takeOffimageView.Image.RemoveBinding (Image.SourceProperty);
-				takeOffimageView.Image.Source = null;
-				takeOffimageView.Image = null;
+			if (takeOffImageView != null) {
+				takeOffImageView.Image.RemoveBinding (Image.SourceProperty);
+				takeOffImageView.Image.Source = null;
+				takeOffImageView.Image = null;
 			}
 			if (landingImageView != null) {
 				landingImageView.Image.RemoveBinding (Image.SourceProperty);
