@@ -123,18 +123,18 @@ namespace TaltaTra.Ui
             takeOffImageView.Image.SetBinding(Image.SourceProperty, new Binding("ImageForTakeOff"));
             grid.Children.Add(takeOffImageView, 1, 1);
 
-            var TakeOffTimeLabel = new LabelViewDefault
+            var takeOffPlaceLabel = new LabelViewDefault
             {
                 HeightRequest = textHeight,
                 Padding = UiConstants.SmallTextPadding,
             };
-            TakeOffTimeLabel.Label.FontSize = UiConstants.DefaultListItemTextSize;
-            TakeOffTimeLabel.Label.TextColor = UiConstants.DefaultListItemTextColor;
-            TakeOffTimeLabel.Label.HorizontalTextAlignment = TextAlignment.Start;
-            TakeOffTimeLabel.Label.VerticalTextAlignment = TextAlignment.Center;
-            TakeOffTimeLabel.Label.FontAttributes = FontAttributes.Bold;
-            TakeOffTimeLabel.Label.SetBinding(Label.TextProperty, new Binding("StartFormatted"));
-            grid.Children.Add(TakeOffTimeLabel, 2, 4, 1, 2);
+            takeOffPlaceLabel.Label.FontSize = UiConstants.DefaultListItemTextSize;
+            takeOffPlaceLabel.Label.TextColor = UiConstants.DefaultListItemTextColor;
+            takeOffPlaceLabel.Label.HorizontalTextAlignment = TextAlignment.Start;
+            takeOffPlaceLabel.Label.VerticalTextAlignment = TextAlignment.Center;
+            takeOffPlaceLabel.Label.FontAttributes = FontAttributes.Bold;
+            takeOffPlaceLabel.Label.SetBinding(Label.TextProperty, new Binding("StartFormatted"));
+            grid.Children.Add(takeOffPlaceLabel, 2, 4, 1, 2);
 
             landingImageView = new ImageViewDefault
             {
@@ -144,18 +144,18 @@ namespace TaltaTra.Ui
             landingImageView.Image.SetBinding(Image.SourceProperty, new Binding("ImageForLanding"));
             grid.Children.Add(landingImageView, 1, 2);
 
-            var LandingTimeLabel = new LabelViewDefault
+            var landingPlaceLabel = new LabelViewDefault
             {
                 HeightRequest = textHeight,
                 Padding = UiConstants.SmallTextPadding,
             };
-            LandingTimeLabel.Label.FontSize = UiConstants.DefaultListItemTextSize;
-            LandingTimeLabel.Label.TextColor = UiConstants.DefaultListItemTextColor;
-            LandingTimeLabel.Label.HorizontalTextAlignment = TextAlignment.Start;
-            LandingTimeLabel.Label.VerticalTextAlignment = TextAlignment.Center;
-            LandingTimeLabel.Label.FontAttributes = FontAttributes.Bold;
-            LandingTimeLabel.Label.SetBinding(Label.TextProperty, new Binding("EndFormatted"));
-            grid.Children.Add(LandingTimeLabel, 2, 4, 2, 3);
+            landingPlaceLabel.Label.FontSize = UiConstants.DefaultListItemTextSize;
+            landingPlaceLabel.Label.TextColor = UiConstants.DefaultListItemTextColor;
+            landingPlaceLabel.Label.HorizontalTextAlignment = TextAlignment.Start;
+            landingPlaceLabel.Label.VerticalTextAlignment = TextAlignment.Center;
+            landingPlaceLabel.Label.FontAttributes = FontAttributes.Bold;
+            landingPlaceLabel.Label.SetBinding(Label.TextProperty, new Binding("EndFormatted"));
+            grid.Children.Add(landingPlaceLabel, 2, 4, 2, 3);
 
             var FlightKindAndCompanyInfoLabel = new LabelViewDefault
 			{

@@ -120,15 +120,15 @@ namespace TaltaTra.Ui
 			// text. The landing icon does the same on row 2.
 			Children.Add (takeOffImageView, 1, 1);
 
-			Ui.Default.LabelViewDefault nameFlightsLabel = new Ui.Default.LabelViewDefault () { HeightRequest = textHeight, Padding = UiConstants.SmallTextPadding } ;
-			nameFlightsLabel.Label.FontSize = UiConstants.DefaultListItemTextSize;
-			nameFlightsLabel.Label.TextColor = UiConstants.DefaultListItemTextColor;
-			nameFlightsLabel.Label.HorizontalTextAlignment = TextAlignment.Start;
-			nameFlightsLabel.Label.VerticalTextAlignment = TextAlignment.Start;	
-			nameFlightsLabel.Label.FontAttributes = FontAttributes.Bold;
-			nameFlightsLabel.Label.SetBinding (Label.TextProperty, "StartFormatted");
+			Ui.Default.LabelViewDefault startLabel = new Ui.Default.LabelViewDefault () { HeightRequest = textHeight, Padding = UiConstants.SmallTextPadding } ;
+			startLabel.Label.FontSize = UiConstants.DefaultListItemTextSize;
+			startLabel.Label.TextColor = UiConstants.DefaultListItemTextColor;
+			startLabel.Label.HorizontalTextAlignment = TextAlignment.Start;
+			startLabel.Label.VerticalTextAlignment = TextAlignment.Start;	
+			startLabel.Label.FontAttributes = FontAttributes.Bold;
+			startLabel.Label.SetBinding (Label.TextProperty, "StartFormatted");
 			// Spans columns 2 and 3 so long departure names can use the right column too.
-			Children.Add (nameFlightsLabel, 2, 4, 1, 2);
+			Children.Add (startLabel, 2, 4, 1, 2);
 
 			landingImageView = new Ui.Default.ImageViewDefault () { Padding = new Thickness (2)} ;
 			landingImageView.Image.Aspect = Aspect.AspectFit;
