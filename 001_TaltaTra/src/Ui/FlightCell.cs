@@ -59,7 +59,7 @@ namespace TaltaTra.Ui
 
 
             // The image view is created here but only set up and placed after the price label. It
-            // has to exist before line 290 uses it.
+            // has to exist before the setup below uses it.
             image = new CachedImageViewDefault
             {
                 Padding = new Thickness(1),
