@@ -59,7 +59,7 @@ namespace TaltaTra.Droid.Extension
 
                 if (e.OldElement != null)
                 {
-                    ((CarouselPageExtended)e.OldElement).PagesModified -= PagesModifed;
+                    ((CarouselPageExtended)e.OldElement).PagesModified -= HandlePagesModified;
                 }
 
                 listener.OnSwipeLeft -= HandleOnSwipeLeft;
@@ -103,7 +103,7 @@ namespace TaltaTra.Droid.Extension
                 listener.OnSwipeUp += HandleOnSwipeUp;
                 listener.OnSwipeDown += HandleOnSwipeDown;
 
-                ((CarouselPageExtended)Element).PagesModified += PagesModifed;
+                ((CarouselPageExtended)Element).PagesModified += HandlePagesModified;
             }
         }
 
@@ -191,7 +191,7 @@ namespace TaltaTra.Droid.Extension
             return (size + (int)mode);
         }
 
-        private void PagesModifed(object sender, EventArgs e)
+        private void HandlePagesModified(object sender, EventArgs e)
         {
             if (pageIndicator != null)
             {
