@@ -53,7 +53,7 @@ namespace TaltaTra.Droid.Controls
 			// Setting Checked raises CheckedChange, which writes back the same value to the
 			// element.
 			Control.Checked = e.NewElement.Checked;
-			Control.TextSize = (Single)e.NewElement.TextSize;
+			Control.TextSize = e.NewElement.TextSize;
 
 			// Register for further changes
 			Element.PropertyChanged += ElementOnPropertyChanged;
@@ -83,7 +83,7 @@ namespace TaltaTra.Droid.Controls
 			} 
 			else if (e.PropertyName == "TextSize")
 			{
-				Control.TextSize = (Single)Element.TextSize;
+				Control.TextSize = Element.TextSize;
 			} 
 		}
 	}

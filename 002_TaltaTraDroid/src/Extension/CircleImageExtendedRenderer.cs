@@ -24,7 +24,7 @@ namespace TaltaTra.Droid.Extension
             base.OnElementChanged(e);
             if (e.OldElement == null)
             {
-                if ((int) global::Android.OS.Build.VERSION.SdkInt < 21)
+                if (global::Android.OS.Build.VERSION.SdkInt < global::Android.OS.BuildVersionCodes.Lollipop)
                 {
                     // Below API 21, ClipPath with a Path needs software rendering, so the layer is
                     // switched to software.

@@ -20,7 +20,7 @@ namespace TaltaTra.Droid.Extension
             base.OnElementChanged(e);
             // Set only once; later FontSize changes are not applied. The cast fails if the element
             // is not a PickerExtended.
-            Control.TextSize = (Single)(Element as PickerExtended).FontSize;
+            Control.TextSize = (Element as PickerExtended).FontSize;
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -29,12 +29,12 @@ namespace TaltaTra.Droid.Helper
         {
             int width = bm.Width;
             int height = bm.Height;
-            float scaleWidth = ((float)1);
-            float scaleHeight = ((float)1);
+            float scaleWidth = 1;
+            float scaleHeight = 1;
 
             if (width > maxWidth)
             {
-                scaleWidth = (float)maxWidth / width;
+                scaleWidth = maxWidth / width;
                 scaleHeight = scaleWidth;
             }
             else
