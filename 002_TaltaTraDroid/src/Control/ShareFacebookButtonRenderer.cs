@@ -14,15 +14,15 @@ namespace TaltaTra.Droid.Control
 {
     public class ShareFacebookButtonRenderer : ViewRenderer<ShareFacebookButton, ShareButton>
     {
-        ShareButton sb = null;
+        ShareButton shareButton = null;
 
         protected override void OnElementChanged(ElementChangedEventArgs<ShareFacebookButton> e)
         {
             base.OnElementChanged(e);
 
-            sb = new ShareButton(Context);
+            shareButton = new ShareButton(Context);
             // Content is built on each click, so current Title, Description and Link are used.
-            sb.Click += delegate (object sender, EventArgs args) {
+            shareButton.Click += delegate (object sender, EventArgs args) {
                 var builder = new ShareLinkContent.Builder ();
 					builder.SetContentTitle (Element.Title);
 					builder.SetContentDescription (Element.Description);
@@ -30,8 +30,7 @@ namespace TaltaTra.Droid.Control
 					var content = builder.Build ();
 						
 					// The share dialog needs an activity, taken from the main activity instance.
-					var parent = MainActivity.Instance;
-					var shareDialog = new ShareDialog (parent);
+					var shareDialog = new ShareDialog (MainActivity.Instance);
 
 					// Nothing happens when no share mode is available, for example without the app
 					// or a usable web fallback.
@@ -39,7 +38,7 @@ namespace TaltaTra.Droid.Control
 						shareDialog.Show (content, ShareDialog.Mode.Automatic);
 					}
             };
-            SetNativeControl(sb);
+            SetNativeControl(shareButton);
         }
     }
 }
