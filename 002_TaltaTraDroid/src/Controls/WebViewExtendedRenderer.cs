@@ -50,7 +50,7 @@ namespace TaltaTra.Droid.Controls{
 				webView.SetWebViewClient (client);
 
 				RelativeLayout layout = new RelativeLayout(Context);
-				RelativeLayout.LayoutParams linearParams = new RelativeLayout.LayoutParams(
+				RelativeLayout.LayoutParams progressBarParams = new RelativeLayout.LayoutParams(
 					Android.Views.ViewGroup.LayoutParams.MatchParent,
 					50);
 				RelativeLayout.LayoutParams webViewParams = new RelativeLayout.LayoutParams(
@@ -60,7 +60,7 @@ namespace TaltaTra.Droid.Controls{
 				progressBar.Visibility = ViewStates.Visible;
 
 				layout.AddView (webView, webViewParams);
-				layout.AddView (progressBar, linearParams);
+				layout.AddView (progressBar, progressBarParams);
 				SetNativeControl(layout);
 			}
 
@@ -194,32 +194,32 @@ namespace TaltaTra.Droid.Controls{
 		}
 
 		class Client : WebViewClient {
-			readonly WebViewExtendedRenderer webHybrid;
-			WebViewExtended controlIntern;
-			public Client (WebViewExtendedRenderer webHybrid, WebViewExtended control) {
-				this.webHybrid = webHybrid;	
-				controlIntern = control;
+			readonly WebViewExtendedRenderer renderer;
+			WebViewExtended element;
+			public Client (WebViewExtendedRenderer renderer, WebViewExtended element) {
+				this.renderer = renderer;	
+				this.element = element;
 			}
 
 			public override void OnPageFinished (WebView view, string url)
 			{
 				base.OnPageFinished (view, url);
-				if (controlIntern != null) {
-					controlIntern.OnLoadFinished (controlIntern, null);
+				if (element != null) {
+					element.OnLoadFinished (element, null);
 				}
-				webHybrid.progressBar.Visibility = ViewStates.Gone;
+				renderer.progressBar.Visibility = ViewStates.Gone;
 			}
 
 			public override bool ShouldOverrideUrlLoading (WebView view, string url)
 			{
 				// Without a feedback check the default handling applies.
-				if (webHybrid == null || webHybrid.Element.CheckRequestFeedback == null) {
+				if (renderer == null || renderer.Element.CheckRequestFeedback == null) {
 					return base.ShouldOverrideUrlLoading (view, url);
 				}
 				// A URL the check rejects is reported as navigation and loaded by the view; one it
 				// accepts is consumed by returning true.
-				if (!webHybrid.Element.CheckRequestFeedback.Invoke(url)) {
-					webHybrid.Element.OnNavigating (new System.Uri (url));
+				if (!renderer.Element.CheckRequestFeedback.Invoke(url)) {
+					renderer.Element.OnNavigating (new System.Uri (url));
 					return base.ShouldOverrideUrlLoading (view, url);
 				}
 				return true;
