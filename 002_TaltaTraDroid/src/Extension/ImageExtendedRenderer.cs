@@ -116,23 +116,23 @@ namespace TaltaTra.Droid.Extension
             }
             if (Element != null)
             {
-                var uri = Element.Source as Xamarin.Forms.UriImageSource;
-                if (uri != null)
+                var uriSource = Element.Source as Xamarin.Forms.UriImageSource;
+                if (uriSource != null)
                 {
                     // The old picture is cleared so it does not show while the new download runs.
                     Control.SetImageBitmap(null);
                     downloaderTask = new BitmapDownloaderTask(Control);
-                    downloaderTask.Execute(uri.Uri.AbsoluteUri);
+                    downloaderTask.Execute(uriSource.Uri.AbsoluteUri);
                 }
 
-                var extended = Element.Source as Xamarin.Forms.FileImageSource;
-                if (extended != null)
+                var fileSource = Element.Source as Xamarin.Forms.FileImageSource;
+                if (fileSource != null)
                 {
-                    var filepath = extended.File;
+                    var filepath = fileSource.File;
                     // The file name is looked up as a drawable resource of the app package, so it
                     // must be given without its extension.
-                    var bitMap = Android.Graphics.BitmapFactory.DecodeResource(Resources, Resources.GetIdentifier(filepath, "drawable", Context.PackageName));
-                    Control.SetImageBitmap(bitMap);
+                    var bitmap = Android.Graphics.BitmapFactory.DecodeResource(Resources, Resources.GetIdentifier(filepath, "drawable", Context.PackageName));
+                    Control.SetImageBitmap(bitmap);
                 }
             }
         }
