@@ -94,14 +94,14 @@ namespace TaltaTra.Droid.Extension
                 // of duplicated.
                 MapMarker userMarker = mapView.Markers.FirstOrDefault(m => m.View != null &&
                                                                            m.View.Tag != null &&
-                                                                           m.View.Tag.ToString() == "UserMarker");
+                                                                           m.View.Tag.ToString() == MapExtended.UserMarkerIdentifier);
                 if (userMarker == null)
                 {
-                    Bitmap bitmap = MarkerBitmap("location_red");
+                    Bitmap bitmap = MarkerBitmap(MapExtended.UserMarkerPicture);
                     userMarker = new MapMarker(Context, new GeoCoordinate(coordinate.Latitude, coordinate.Longitude), MapControlAlignmentType.TopLeft, bitmap);
                     mapView.AddMarker(userMarker);
                     // The tag is set after AddMarker, so the marker view exists by then.
-                    userMarker.View.Tag = "UserMarker";
+                    userMarker.View.Tag = MapExtended.UserMarkerIdentifier;
                     userMarker.View.Click += MarkerClick;
                 }
                 userMarker.Location = coordinate;
