@@ -173,21 +173,20 @@ namespace TaltaTra.Droid.Extension
         }
         void AddPath(object sender, PathEventArgs path)
         {
-            GeoCoordinate[] geoCoordinates = new GeoCoordinate[2] { new GeoCoordinate(path.StartLatitude, path.StartLongitude), new GeoCoordinate(path.EndLatitude, path.EndLongitude) };
             layerPrimitives.AddLine(new GeoCoordinate(path.StartLatitude, path.StartLongitude),
                 new GeoCoordinate(path.EndLatitude, path.EndLongitude), 2f, TaltaTra.Ui.UiConstants.BrandMainColor.ToAndroid());
         }
-        void AddCircuit(object sender, CircuitEventArgs path)
+        void AddCircuit(object sender, CircuitEventArgs circuit)
         {
             GeoCoordinate[] circuitSquare = new GeoCoordinate[4];
             // Half-sizes in degrees; the box is 0.14 degrees of latitude by 0.2 of longitude
             // around the airfield.
-            double radiousLat = 0.07;
-            double radiousLon = 0.1;
-            circuitSquare[0] = new GeoCoordinate((path.Latitude - radiousLat), (path.Longitude - radiousLon));
-            circuitSquare[1] = new GeoCoordinate((path.Latitude - radiousLat), (path.Longitude + radiousLon));
-            circuitSquare[2] = new GeoCoordinate((path.Latitude + radiousLat), (path.Longitude + radiousLon));
-            circuitSquare[3] = new GeoCoordinate((path.Latitude + radiousLat), (path.Longitude - radiousLon));
+            double radiusLat = 0.07;
+            double radiusLon = 0.1;
+            circuitSquare[0] = new GeoCoordinate((circuit.Latitude - radiusLat), (circuit.Longitude - radiusLon));
+            circuitSquare[1] = new GeoCoordinate((circuit.Latitude - radiusLat), (circuit.Longitude + radiusLon));
+            circuitSquare[2] = new GeoCoordinate((circuit.Latitude + radiusLat), (circuit.Longitude + radiusLon));
+            circuitSquare[3] = new GeoCoordinate((circuit.Latitude + radiusLat), (circuit.Longitude - radiusLon));
             layerPrimitives.AddPolygon(circuitSquare, TaltaTra.Ui.UiConstants.BrandMainColor.ToAndroid(), 2, false);
         }
 
@@ -265,7 +264,7 @@ namespace TaltaTra.Droid.Extension
             mapViewSurface.TriggerRendering(true);
         }
 
-        void Destroy(MapExtended control)
+        void Destroy(MapExtended oldElement)
         {
             if (mapView != null)
             {
