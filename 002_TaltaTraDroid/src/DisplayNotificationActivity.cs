@@ -17,14 +17,14 @@ namespace TaltaTra.Droid
 
             if (this.Intent.Extras != null)
             {
-                var messageTitle = this.Intent.GetStringExtra("message");
+                var messageText = this.Intent.GetStringExtra("message");
                 var messageOptions = this.Intent.GetStringExtra("options");
                 var messageNewsId = this.Intent.GetStringExtra("newsId");
                 // A notification without a message text is dropped; the news id and options alone
                 // are not forwarded.
-                if (!String.IsNullOrEmpty(messageTitle))
+                if (!String.IsNullOrEmpty(messageText))
                 {
-                    TaltaTra.Droid.Helper.NotificationHook.OnMessageReceived(messageTitle, messageNewsId, messageOptions);
+                    TaltaTra.Droid.Helper.NotificationHook.OnMessageReceived(messageText, messageNewsId, messageOptions);
                 }
             }
 

@@ -117,14 +117,14 @@ namespace TaltaTra.Droid
 
                 // The id must directly follow the keyword: /Links/FlightDetail/42 gives 42. A
                 // missing or non-numeric next segment leaves -1.
-                int detailNextPartId = segments.IndexOf("FlightDetail");
-                if (detailNextPartId > -1 && segments.Count > detailNextPartId + 1 && !int.TryParse(segments[detailNextPartId + 1], out flightIdByStart))
+                int flightDetailIndex = segments.IndexOf("FlightDetail");
+                if (flightDetailIndex > -1 && segments.Count > flightDetailIndex + 1 && !int.TryParse(segments[flightDetailIndex + 1], out flightIdByStart))
                 {
                     flightIdByStart = -1;
                 }
 
-                int listNextPartId = segments.IndexOf("ListOfFlights");
-                if (listNextPartId > -1 && segments.Count > listNextPartId + 1 && !int.TryParse(segments[listNextPartId + 1], out companyIdByStart))
+                int listOfFlightsIndex = segments.IndexOf("ListOfFlights");
+                if (listOfFlightsIndex > -1 && segments.Count > listOfFlightsIndex + 1 && !int.TryParse(segments[listOfFlightsIndex + 1], out companyIdByStart))
                 {
                     companyIdByStart = -1;
                 }

@@ -25,7 +25,7 @@ namespace TaltaTra.Droid
             // With notifications turned off in settings the message is dropped silently.
             if (Settings.IsNotificationActive)
             {
-                var messageTitle = data.GetString("message");
+                var messageText = data.GetString("message");
                 var messageOptions = data.GetString("options");
                 // The payload key is itemId, but it travels on as newsId, the key both activities
                 // read.
@@ -46,7 +46,7 @@ namespace TaltaTra.Droid
 				}
 
                 notificationIntent.PutExtra ("options", messageOptions);
-                notificationIntent.PutExtra ("message", messageTitle);
+                notificationIntent.PutExtra ("message", messageText);
                 notificationIntent.PutExtra ("newsId", messageNewsId);
 
 				using (var builder = new Notification.Builder (Application.Context))
@@ -57,7 +57,7 @@ namespace TaltaTra.Droid
                     var contentIntent = PendingIntent.GetActivity(Application.Context, 0, notificationIntent, PendingIntentFlags.UpdateCurrent);
 
                     builder.SetContentTitle (notificationTitle)
-                    .SetContentText (messageTitle)
+                    .SetContentText (messageText)
                     .SetSmallIcon (Resource.Drawable.icon)
                     .SetContentIntent (contentIntent);
 
