@@ -69,7 +69,7 @@ namespace TaltaTra.Droid.Hook
                     InvokeErrorAccountLoaded();
                     return;
                 }
-                var rawResult = (t.Result).GetResponseText();
+                var rawResult = t.Result.GetResponseText();
                 var me = JsonConvert.DeserializeObject(rawResult);
 
                 InvokeSuccessAccountLoaded(rawResult);

@@ -63,7 +63,7 @@ namespace TaltaTra.Droid.Pages
                             LoginAccountHook.InvokeErrorRegistered();
                             return;
                         }
-                        var rawResult = (t.Result).GetResponseText();
+                        var rawResult = t.Result.GetResponseText();
                         var me = JsonConvert.DeserializeObject(rawResult);
 
                         // Passes the stored access token together with the raw profile JSON.
