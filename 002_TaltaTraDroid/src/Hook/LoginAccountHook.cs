@@ -39,7 +39,7 @@ namespace TaltaTra.Droid.Hook
         public LoginAccountContainer CurrentSavedAccount()
         {
 
-            var account = AccountStore.Create((FormsAppCompatActivity)Forms.Context).FindAccountsForService("BelvaTia").FirstOrDefault();
+            var account = AccountStore.Create(Forms.Context).FindAccountsForService("BelvaTia").FirstOrDefault();
             LoginAccountContainer result = null;
             if (account != null)
             {
@@ -58,7 +58,7 @@ namespace TaltaTra.Droid.Hook
         /// </summary>
         public void RetrieveLoginAccount(string token)
         {
-            var account = AccountStore.Create((FormsAppCompatActivity)Forms.Context).FindAccountsForService("BelvaTia").FirstOrDefault();
+            var account = AccountStore.Create(Forms.Context).FindAccountsForService("BelvaTia").FirstOrDefault();
 
             var request = new OAuth2Request("GET", new Uri("https://graph.facebook.com/me?fields=email,first_name,last_name"), null, account);
             // Completes on a background task; a failed request raises ErrorAccountLoaded.
@@ -81,9 +81,9 @@ namespace TaltaTra.Droid.Hook
         /// </summary>
         public void Logout()
         {
-            foreach (var account in AccountStore.Create((FormsAppCompatActivity)Forms.Context).FindAccountsForService("BelvaTia"))
+            foreach (var account in AccountStore.Create(Forms.Context).FindAccountsForService("BelvaTia"))
             {
-                AccountStore.Create((FormsAppCompatActivity)Forms.Context).Delete(account, "BelvaTia");
+                AccountStore.Create(Forms.Context).Delete(account, "BelvaTia");
             }
         }
 
