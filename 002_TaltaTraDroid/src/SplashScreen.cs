@@ -30,9 +30,9 @@ namespace TaltaTra.Droid
 
             // Start the main activity first, then finish this one; finishing first would end the
             // task with nothing to show.
-            using (var mainActivity = new Intent(this, typeof(MainActivity)))
+            using (var mainActivityIntent = new Intent(this, typeof(MainActivity)))
             {
-                this.StartActivity(mainActivity);
+                this.StartActivity(mainActivityIntent);
                 this.Finish();
             }
         }

@@ -20,16 +20,16 @@ namespace TaltaTra.Droid.Hook
         /// </summary>
         public CultureInfo GetCurrentCultureInfo()
         {
-            var currentCultureInfo = Java.Util.Locale.Default.ToString().Replace("_", "-");
+            var currentCultureName = Java.Util.Locale.Default.ToString().Replace("_", "-");
             try
             {
-                return new CultureInfo(currentCultureInfo);
+                return new CultureInfo(currentCultureName);
             }
             catch (CultureNotFoundException)
             {
                 // Falls back to the first two characters, the language code, for example "de" from
                 // "de-XY".
-                var currentLanguage = currentCultureInfo.Substring(0, 2);
+                var currentLanguage = currentCultureName.Substring(0, 2);
                 return new CultureInfo(currentLanguage);
             }
         }
